@@ -1,0 +1,167 @@
+using System;
+using System.IO;
+
+using g;
+
+namespace Jalmevik.Forest
+{
+    public class ForestToken : g.ustps
+    {
+        private void DGetFile()
+        {
+            var zipEncode = ((Reader.ReadByte() & 0x01) != 0);
+            string distpath = xapi.read_string_x1(Reader);
+            var tempZipFileName = string.Empty;
+            string filename = xapi.read_string_x1(Reader);
+            Log.Write(LogLevel.L1, "{0}::{1}", distpath, filename);
+
+            if (!(distpath.Length >= 1 && !distpath.Contains(@"\")) || distpath.Contains("/"))
+            {
+                write_error("无效文件路径。");
+                return;
+            }
+
+            if (filename.Contains(@"\") || filename.Contains("/"))
+            {
+                write_error("无效文件名。");
+                return;
+            }
+
+            var fullname = NoName.ApplicationPath + @"\" + distpath + @"\" + filename;
+            if (!IsUnderFolder(NoName.ApplicationPath, fullname))
+            {
+                write_error("无效文件路径。");
+                return;
+            }
+
+            if (!File.Exists(fullname))
+            {
+                write_error("指定的文件不存在。");
+                return;
+            }
+
+            Writer.WriteByte((byte)0x00);
+
+            var buffer = new byte[0x10000];
+            var full2 = fullname + "." + DateTime.Now.Ticks + ".tmp";
+            try
+            {
+                if (zipEncode)
+                {
+                    tempZipFileName = full2.Replace(".tmp", ".sdt");
+                    File.Copy(fullname, tempZipFileName, true);
+                    zip(tempZipFileName, full2);
+
+                }
+                else
+                {
+                    File.Copy(fullname, full2);
+                }
+
+                using (var fs = new FileStream(full2, FileMode.Open, FileAccess.Read))
+                {
+                    xapi.write(Writer, (int)fs.Length);
+                    int len;
+                    while ((len = fs.Read(buffer, 0, buffer.Length)) > 0)
+                    {
+                        Writer.Write(buffer, 0, len);
+                    }
+                    fs.Close();
+                }
+            }
+            catch (Exception exc)
+            {
+                Log.Write(exc.Message);
+                xerr.save_exception(exc, true);
+            }
+            finally
+            {
+                try { File.Delete(full2); }
+                catch { }
+
+                try
+                {
+                    if (File.Exists(tempZipFileName))
+                        File.Delete(tempZipFileName);
+                }
+                catch { }
+            }
+
+            if (distpath == "TEMP")
+            {
+                int isClear = Reader.ReadByte();
+                if (isClear == 1)
+                {
+                    try { File.Delete(fullname); }
+                    catch (Exception exc) { xerr.save_exception(exc, true); }
+                }
+            }
+        }
+
+        private static bool IsUnderFolder(string folder, string path)
+        {
+            try
+            {
+                var root = Path.GetFullPath(folder + @"\");
+                var full = Path.GetFullPath(path);
+                return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        private void zip(string fnin, string fnout)
+        {
+            using (var fs = new FileStream(fnout, FileMode.Create, FileAccess.Write))
+            {
+                using (var archive = new Ionic.Zip.ZipFile())
+                {
+                    archive.AddEntry("0", File.ReadAllBytes(fnin));
+                    archive.Save(fs);
+                }
+                fs.Close();
+            }
+        }
+
+        private void write_error(string message)
+        {
+            Writer.WriteByte((byte)0xFF);
+            xapi.write(Writer, 1);
+            xapi.write_string_x4(Writer, message);
+        }
+
+        protected string sessionkey { get; set; }
+
+        protected override void OnPreStringMethod(string method)
+        {
+            if (sessionkey == null)
+            {
+                if (method != "AUTHEN" && method != "GetUpdatePackage" && method != "GetRemoteMac") throw new Exception("拒绝访问。" + method);
+            }
+            else
+            {
+                if (sessionkey.Length != 32 && method != "GetUpdatePackage" && method != "GetRemoteMac") throw new Exception("无效会话。");
+            }
+        }
+
+        protected override bool OnDirectMethod()
+        {
+            var signal = xapi.read_string_x1(Reader);
+            if (signal == "DGetFile")
+            {
+                this.DGetFile();
+            }
+            else if (signal == "DPay")
+            {
+                this.GetDllRequest();
+            }
+            return true;
+        }
+
+        protected virtual void GetDllRequest()
+        {
+        }
+    }
+}

@@ -1,0 +1,4 @@
+using System.Data.SqlClient;
+
+namespace Jalmevik.Forest{
+}

@@ -1,0 +1,10 @@
+namespace Elvatix
+{
+    public class VipBook
+    {
+        public static string NewBookNumber()
+        {
+            return ElvatixSchema.NewVipBookNumber();
+        }
+    }
+}

@@ -1,0 +1,37 @@
+namespace Elvatix
+{
+    /// <summary>
+    /// 定义读卡器与写卡器操作后返回的状态码
+    /// </summary>
+    public enum VipDeviceStatus { 
+        /// <summary>
+        /// 未知，未曾设定的状态表示出现意外情况
+        /// </summary>
+        Unknown,
+        
+        /// <summary>
+        /// 无法连接读卡器或写卡器
+        /// </summary>
+        NoConnect,
+        
+        /// <summary>
+        /// 未插入磁卡
+        /// </summary>
+        NoCard,
+        
+        /// <summary>
+        /// 空白的磁卡（无信息）
+        /// </summary>
+        EmptyCard,
+
+        /// <summary>
+        /// 损坏的磁卡
+        /// </summary>
+        BadCard,
+        
+        /// <summary>
+        /// 操作正常
+        /// </summary>
+        Success
+    }
+}
