@@ -49,6 +49,14 @@ namespace Elvatix
         }
 
         /// <summary>
+        /// 未设置哈希密钥（SchemaHost.SetHashSeed）时拒绝操作
+        /// </summary>
+        protected void CheckHashValue()
+        {
+            VipDeviceException.Check(!string.IsNullOrEmpty(ElvatixSchema.HashSeed), 0, 0, "未设置哈希密钥。");
+        }
+
+        /// <summary>
         /// 蜂鸣器响，okay 参数为 true 表示操作成功，为 false 表示操作失败。
         /// </summary>
         public abstract void Beep(bool okay);

@@ -32,6 +32,21 @@ namespace Elvatix
         /// <summary>
         /// 操作正常
         /// </summary>
-        Success
+        Success,
+
+        /// <summary>
+        /// 写保护的磁卡
+        /// </summary>
+        WriteProtected,
+
+        /// <summary>
+        /// 非法的磁卡（不是本系统写入的）
+        /// </summary>
+        IllegalCard,
+
+        /// <summary>
+        /// 操作正常，同 Success
+        /// </summary>
+        Okay = Success
     }
 }

@@ -139,6 +139,38 @@ namespace Jalmevik.Data
             }
         }
 
+        /// <summary>
+        /// type: "P" a procedure, "V" a view, "U" or "TABLE" a base table, anything else any
+        /// table, view or routine of the current database.
+        /// </summary>
+        public override bool ExistsObject(string name, string type)
+        {
+            string sql;
+            switch (type.Trim().ToUpper())
+            {
+                case "P":
+                    sql = "select routine_name from information_schema.ROUTINES where routine_name = @name and routine_schema = database()";
+                    break;
+                case "V":
+                    sql = "select table_name from information_schema.VIEWS where table_name = @name and table_schema = database()";
+                    break;
+                case "U":
+                case "TABLE":
+                    sql = "select table_name from information_schema.TABLES where table_name = @name and table_schema = database() and table_type = 'BASE TABLE'";
+                    break;
+                default:
+                    sql = "select table_name from information_schema.TABLES where table_name = @name and table_schema = database()"
+                        + " union select routine_name from information_schema.ROUTINES where routine_name = @name and routine_schema = database()";
+                    break;
+            }
+            using (var command = new MySqlCommand(sql, BaseConnection as MySqlConnection))
+            {
+                command.Parameters.AddWithValue("@name", name.Trim());
+                using (var reader = command.ExecuteReader())
+                    return reader.Read();
+            }
+        }
+
         public void BulkSelectIntoOutFile(
             string sql,
             ref string datafilename,

@@ -37,6 +37,8 @@ namespace Jalmevik.Data
 
         public abstract bool Exists(string sql);
 
+        public abstract bool ExistsObject(string name, string type);
+
         #endregion
 
         #region 统一的常用接口

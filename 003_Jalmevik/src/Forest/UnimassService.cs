@@ -97,7 +97,7 @@ namespace Jalmevik.Forest
                 var updThread = new Thread(GetUpdatePackage);
                 updThread.IsBackground = true;
                 updThread.Start(ServiceName);
-                if (Log.AppType == g.Log.AppTypeEnum.Service) {
+                if (Log.AppType == Log.AppTypeEnum.Service) {
                     if (!base_function.AutoUpdate(ServiceName))
                         Process.GetCurrentProcess().Kill();
                 } else {
@@ -164,7 +164,7 @@ namespace Jalmevik.Forest
             while (true) {
                 // 尝试自升级
                 if (DateTime.Now.Hour >= 2 && DateTime.Now.Hour <= 4) {
-                    if (g.Log.AppType == g.Log.AppTypeEnum.Service) {
+                    if (Log.AppType == Log.AppTypeEnum.Service) {
                         if (!base_function.AutoUpdate(svcname))
                             Process.GetCurrentProcess().Kill();
                     } else {

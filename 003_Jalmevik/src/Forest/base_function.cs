@@ -10,7 +10,7 @@ using System.Net;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
-using p = Jalmevik.Forest.NoName;
+using p = Jalmevik.NoName;
 
 using System.Net.NetworkInformation;
 using System.Configuration.Install;

@@ -12,7 +12,7 @@ namespace Jalmevik.Mass
 {
     public abstract class Massrock
     {
-        public static void Start<TToken>(MassService<TToken> service, params object[] options) where TToken : tcps, new()
+        public static void Start<TToken>(MassService<TToken> service, params object[] options) where TToken : g.tcps, new()
         {
             if (Console.In.ToString().Contains("StreamReader+NullStreamReader") && Process.GetCurrentProcess().MainWindowHandle == IntPtr.Zero)
                 Log.AppType = Log.AppTypeEnum.Service;

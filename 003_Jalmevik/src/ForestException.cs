@@ -1,0 +1,8 @@
+using System;
+
+namespace Jalmevik
+{
+    public class ForestException : Exception
+    {
+    }
+}
