@@ -9,8 +9,9 @@ using Xunit;
 
 public class WorkerThreadTests
 {
-    /// <summary>Closes the modal boxes as a user would, until the thread that shows them ends.</summary>
-    internal static void CloseBoxes(Thread thread)
+    /// <summary>Closes the modal boxes as a user would, until the thread that shows them ends;
+    /// returns how many it closed.</summary>
+    internal static int CloseBoxes(Thread thread)
     {
         var clock = Stopwatch.StartNew();
         int closed = 0;
@@ -21,7 +22,7 @@ public class WorkerThreadTests
             thread.Join(100);
         }
         Assert.False(thread.IsAlive);
-        Assert.NotEqual(0, closed);
+        return closed;
     }
 
     [Fact]
@@ -32,9 +33,9 @@ public class WorkerThreadTests
         try
         {
             bool ran = false;
-            CloseBoxes(MaxHelper.StartThread(() => { ran = true; throw new InvalidOperationException("plain job failed"); }));
+            Assert.Equal(1, CloseBoxes(MaxHelper.StartThread(() => { ran = true; throw new InvalidOperationException("plain job failed"); })));
             object got = null;
-            CloseBoxes(MaxHelper.StartThread(p => { got = p; throw new InvalidOperationException("job " + p + " failed"); }, 7));
+            Assert.Equal(1, CloseBoxes(MaxHelper.StartThread(p => { got = p; throw new InvalidOperationException("job " + p + " failed"); }, 7)));
 
             Assert.True(ran);
             Assert.Equal(7, got);
