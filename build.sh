@@ -12,6 +12,7 @@ if ((${#need[@]})); then
   DEBIAN_FRONTEND=noninteractive apt-get install -y --no-install-recommends "${need[@]}"
 fi
 dotnet build Backend.slnx -nologo -v q
+make -s -C stubs/native OUT="$PWD/out"
 # The program runs through a copy of the Mono runtime named after it, so that its main module,
 # and with it NoName.ApplicationPath, is out/ (see README).
 mono=$(readlink -f "$(command -v mono)")
