@@ -124,7 +124,7 @@ namespace Jalmevik.Forest
         {
             StringBuilder input = new StringBuilder();
             input.Append(as_source);
-            StringBuilder outputStr = new StringBuilder();
+            StringBuilder outputStr = new StringBuilder(33);
             md5(input, outputStr);
             string strResult = outputStr.ToString().Substring(0, 32);
             return strResult;
