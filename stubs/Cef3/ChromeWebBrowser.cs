@@ -26,8 +26,6 @@ namespace Ellenor
 
         public event EventHandler<NewWindowEventArgs> BrowserNewWindow;
 
-        public string CookiePath { get; private set; }
-
         public ChromeWebBrowser()
         {
             Controls.Add(view);
@@ -38,9 +36,9 @@ namespace Ellenor
             return 0;
         }
 
+        /// <summary>Nothing is stored: the stand-in keeps no cookies.</summary>
         public void SetCookiePath(string path)
         {
-            CookiePath = path;
         }
 
         public void OpenUrl(string url)
