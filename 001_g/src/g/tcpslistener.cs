@@ -51,7 +51,8 @@ namespace g
             }
             catch (Exception e)
             {
-                xerr.save_exception(e);
+                // The socket error itself, as F's catch_filter judges resets and closed sockets.
+                xerr.save_exception(e is System.IO.IOException && e.InnerException is SocketException ? e.InnerException : e);
             }
             finally
             {

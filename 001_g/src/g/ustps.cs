@@ -27,8 +27,9 @@ namespace g
         protected override void Serve()
         {
             var stream = Client.GetStream();
+            // Unbuffered: a direct method may wait for the client's next byte after its answer.
             Reader = new BufferedStream(stream);
-            Writer = new BufferedStream(stream);
+            Writer = stream;
             int request;
             var open = true;
             while (open && (request = Reader.ReadByte()) != -1)
@@ -65,7 +66,9 @@ namespace g
             }
             catch (TargetInvocationException e)
             {
-                throw e.InnerException;
+                // Keeps the method's own stack trace for the saved error file.
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                throw;
             }
             Writer.WriteByte(0x00);
             xapi.write_string_x4(Writer, result);
