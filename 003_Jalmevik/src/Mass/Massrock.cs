@@ -48,9 +48,9 @@ namespace Jalmevik.Mass
                     string cmd;
                     while ((cmd = Console.ReadLine()) != null && cmd.ToLower() != "exit") ;
 
-                    service.StopService();
-
                     t.Join();
+
+                    service.StopService();
                 }
             }
         }
