@@ -17,6 +17,7 @@ dotnet build Backend.slnx -nologo -v q
 mono=$(readlink -f "$(command -v mono)")
 cp -f "$mono" out/Unimass
 cp -f "$mono" out/testhost
+cp -f "$mono" out/UpdateServer
 # VipDevice loads the card writer's driver under its own name.
 cp -f out/Elvatix.dev-EYE-U010.dll out/Elvatix.dev-HCE302H.dll
 cp -f out/Elvatix.dev-EYE-U010.dll.config out/Elvatix.dev-HCE302H.dll.config
