@@ -14,7 +14,8 @@ cleanup() {
 trap cleanup EXIT
 mariadb-install-db --no-defaults --datadir="$db/data" --user=root --auth-root-authentication-method=normal >/dev/null
 mariadbd --no-defaults --datadir="$db/data" --socket="$db/sock" --port="$port" --bind-address=127.0.0.1 \
-  --user=root --pid-file="$db/pid" --secure-file-priv="" --skip-log-bin >"$db/err.log" 2>&1 &
+  --user=root --pid-file="$db/pid" --secure-file-priv="" --skip-log-bin \
+  --character-set-server=utf8mb4 --collation-server=utf8mb4_general_ci >"$db/err.log" 2>&1 &
 for i in $(seq 60); do [ -S "$db/sock" ] && break; sleep 0.5; done
 mariadb --no-defaults -S "$db/sock" -uroot -e "create database backend_test character set utf8mb4;
   create user 'backend'@'127.0.0.1' identified by 'backend'; grant all on *.* to 'backend'@'127.0.0.1';"
