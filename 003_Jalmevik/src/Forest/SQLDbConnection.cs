@@ -418,6 +418,7 @@ namespace Jalmevik.Forest
             lcmd.CommandType = CommandType.Text;
             int li_records=0;//插入的行数
             string ls_keys=string.Empty;
+            keycolumn="," + keycolumn.Trim() + ",";
             //写入数据，使用按行解析，避免内存溢出
             if (as_option.ToUpper() == "UPDATE")
             {
