@@ -750,7 +750,7 @@ namespace Jalmevik.Forest
                     }
                     if (li_n < lstr_union.Length - 1)
                     {
-                        as_sql = as_sql + ls_s_return + "\r\nunion\r\n";
+                        as_sql = as_sql + ls_s_return + "\r\n" + lstr_s[0] + "\r\n";
                     }
                     else
                     {
@@ -829,7 +829,7 @@ namespace Jalmevik.Forest
                     as_return = as_sql.Substring(0, li_pos) + " where " + as_where + as_sql.Substring(li_pos, as_sql.Length - li_pos);
                     return as_return;
                 }
-                li_pos = as_sql.ToLower().IndexOf("where", li_pos + 4);
+                li_pos = as_sql.ToLower().IndexOf("group", li_pos + 4);
             }
 
             //第一个order by
@@ -849,7 +849,7 @@ namespace Jalmevik.Forest
                     as_return = as_sql.Substring(0, li_pos) + " where " + as_where + as_sql.Substring(li_pos, as_sql.Length - li_pos);
                     return as_return;
                 }
-                li_pos = as_sql.ToLower().IndexOf("where", li_pos + 4);
+                li_pos = as_sql.ToLower().IndexOf("order by", li_pos + 4);
             }
 
             //其他情况
