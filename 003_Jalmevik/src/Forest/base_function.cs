@@ -367,7 +367,7 @@ namespace Jalmevik.Forest
                 case "OLEDB":
                     return GenarateOleDbConnectionString(ls_driver, DBMS, ServerName, DataBase, LogId, LogPass, DBPram, ServerIP, ServerPort);
                 default:
-                    return GenarateConnectionString(DBMS, ServerName, DataBase, LogId, LogPass, DBPram);
+                    return GenarateConnectionString(ls_driver, DBMS, ServerName, DataBase, LogId, LogPass, DBPram, ServerIP, ServerPort);
             }
         }
         public static string GenarateConnectionString(string DBMS, string ServerName, string Database, string Logid, string LogPass, string DBParm)
