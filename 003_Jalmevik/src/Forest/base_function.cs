@@ -491,7 +491,7 @@ namespace Jalmevik.Forest
         {
             zgFile zf = new zgFile();
             zf.Fullname = FileName;
-            zf.path = Path.GetDirectoryName(zf.Fullname) + (Directory.Exists(FileName) ? string.Empty : "\\");
+            zf.path = Path.GetDirectoryName(zf.Fullname).Replace(Path.DirectorySeparatorChar, '\\') + (Directory.Exists(FileName) ? string.Empty : "\\");
             zf.FileName = Path.GetFileName(FileName);
             zf.extension = Path.GetExtension(FileName);
             zf.WithoutExtension = Path.GetFileNameWithoutExtension(FileName);
@@ -1274,6 +1274,7 @@ namespace Jalmevik.Forest
 
         public static void AnsiToUTF8(string f)
         {
+            File.WriteAllText(f, File.ReadAllText(f, Encoding.Default), Encoding.UTF8);
         }
 
         //取节点内容,[ ] 表示section
@@ -1325,7 +1326,7 @@ namespace Jalmevik.Forest
 
             foreach (string s in ls_paths)
             {
-                if (Directory.Exists(s))
+                if (Directory.Exists(s) && ao == SearchOption.TopDirectoryOnly)
                 {
                     List<string> ls1 = new List<string>();
                     ls1 = GetDirectoryFileList(s, ls_filter, SearchOption.AllDirectories);
