@@ -132,7 +132,7 @@ namespace Jalmevik.Forest
                 cp.GenerateExecutable = false;
                 cp.GenerateInMemory = true;
                 cp.ReferencedAssemblies.Add("System.dll");
-                cp.ReferencedAssemblies.Add("System.XML.dll");
+                cp.ReferencedAssemblies.Add("System.Xml.dll");
                 cp.ReferencedAssemblies.Add("System.Web.Services.dll");
                 cp.ReferencedAssemblies.Add("System.Data.dll");
                 CompilerResults cr = icc.CompileAssemblyFromDom(cp, ccu);
