@@ -16,4 +16,16 @@ public class LockerTests
         Locker.UnlockWrite("stock");
         Assert.Throws<ForestException>(() => Locker.UnlockRead("stock"));
     }
+
+    [Fact]
+    public void WriteUnlockIsRefusedWithoutTheWriteLock()
+    {
+        Assert.Throws<ForestException>(() => Locker.UnlockWrite("till"));
+        Assert.True(Locker.LockRead("till"));
+        Assert.Throws<ForestException>(() => Locker.UnlockWrite("till"));
+        Locker.UnlockRead("till");
+        Assert.True(Locker.LockWrite("till"));
+        Assert.Throws<ForestException>(() => Locker.UnlockRead("till"));
+        Locker.UnlockWrite("till");
+    }
 }
