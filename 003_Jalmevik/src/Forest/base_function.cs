@@ -491,7 +491,7 @@ namespace Jalmevik.Forest
         {
             zgFile zf = new zgFile();
             zf.Fullname = FileName;
-            zf.path = Path.GetDirectoryName(zf.Fullname).Replace(Path.DirectorySeparatorChar, '\\') + (Directory.Exists(FileName) ? string.Empty : "\\");
+            zf.path = (Path.GetDirectoryName(zf.Fullname) + (Directory.Exists(FileName) ? string.Empty : "\\")).Replace(Path.DirectorySeparatorChar, '\\');
             zf.FileName = Path.GetFileName(FileName);
             zf.extension = Path.GetExtension(FileName);
             zf.WithoutExtension = Path.GetFileNameWithoutExtension(FileName);
