@@ -12,11 +12,13 @@ if ((${#need[@]})); then
   DEBIAN_FRONTEND=noninteractive apt-get install -y --no-install-recommends "${need[@]}"
 fi
 dotnet build Backend.slnx -nologo -v q
+make -s -C stubs/native OUT="$PWD/out"
 # The program runs through a copy of the Mono runtime named after it, so that its main module,
 # and with it NoName.ApplicationPath, is out/ (see README).
 mono=$(readlink -f "$(command -v mono)")
 cp -f "$mono" out/Unimass
 cp -f "$mono" out/testhost
+cp -f "$mono" out/UpdateServer
 # VipDevice loads the card writer's driver under its own name.
 cp -f out/Elvatix.dev-EYE-U010.dll out/Elvatix.dev-HCE302H.dll
 cp -f out/Elvatix.dev-EYE-U010.dll.config out/Elvatix.dev-HCE302H.dll.config

@@ -124,7 +124,7 @@ namespace Jalmevik.Forest
         {
             StringBuilder input = new StringBuilder();
             input.Append(as_source);
-            StringBuilder outputStr = new StringBuilder();
+            StringBuilder outputStr = new StringBuilder(33);
             md5(input, outputStr);
             string strResult = outputStr.ToString().Substring(0, 32);
             return strResult;
@@ -367,7 +367,7 @@ namespace Jalmevik.Forest
                 case "OLEDB":
                     return GenarateOleDbConnectionString(ls_driver, DBMS, ServerName, DataBase, LogId, LogPass, DBPram, ServerIP, ServerPort);
                 default:
-                    return GenarateConnectionString(DBMS, ServerName, DataBase, LogId, LogPass, DBPram);
+                    return GenarateConnectionString(ls_driver, DBMS, ServerName, DataBase, LogId, LogPass, DBPram, ServerIP, ServerPort);
             }
         }
         public static string GenarateConnectionString(string DBMS, string ServerName, string Database, string Logid, string LogPass, string DBParm)
@@ -491,7 +491,7 @@ namespace Jalmevik.Forest
         {
             zgFile zf = new zgFile();
             zf.Fullname = FileName;
-            zf.path = Path.GetDirectoryName(zf.Fullname) + (Directory.Exists(FileName) ? string.Empty : "\\");
+            zf.path = (Path.GetDirectoryName(zf.Fullname) + (Directory.Exists(FileName) ? string.Empty : "\\")).Replace(Path.DirectorySeparatorChar, '\\');
             zf.FileName = Path.GetFileName(FileName);
             zf.extension = Path.GetExtension(FileName);
             zf.WithoutExtension = Path.GetFileNameWithoutExtension(FileName);
@@ -750,7 +750,7 @@ namespace Jalmevik.Forest
                     }
                     if (li_n < lstr_union.Length - 1)
                     {
-                        as_sql = as_sql + ls_s_return + "\r\nunion\r\n";
+                        as_sql = as_sql + ls_s_return + "\r\n" + lstr_s[0] + "\r\n";
                     }
                     else
                     {
@@ -829,7 +829,7 @@ namespace Jalmevik.Forest
                     as_return = as_sql.Substring(0, li_pos) + " where " + as_where + as_sql.Substring(li_pos, as_sql.Length - li_pos);
                     return as_return;
                 }
-                li_pos = as_sql.ToLower().IndexOf("where", li_pos + 4);
+                li_pos = as_sql.ToLower().IndexOf("group", li_pos + 4);
             }
 
             //第一个order by
@@ -849,7 +849,7 @@ namespace Jalmevik.Forest
                     as_return = as_sql.Substring(0, li_pos) + " where " + as_where + as_sql.Substring(li_pos, as_sql.Length - li_pos);
                     return as_return;
                 }
-                li_pos = as_sql.ToLower().IndexOf("where", li_pos + 4);
+                li_pos = as_sql.ToLower().IndexOf("order by", li_pos + 4);
             }
 
             //其他情况
@@ -1274,6 +1274,7 @@ namespace Jalmevik.Forest
 
         public static void AnsiToUTF8(string f)
         {
+            File.WriteAllText(f, File.ReadAllText(f, Encoding.Default), Encoding.UTF8);
         }
 
         //取节点内容,[ ] 表示section
@@ -1325,7 +1326,7 @@ namespace Jalmevik.Forest
 
             foreach (string s in ls_paths)
             {
-                if (Directory.Exists(s))
+                if (Directory.Exists(s) && ao == SearchOption.TopDirectoryOnly)
                 {
                     List<string> ls1 = new List<string>();
                     ls1 = GetDirectoryFileList(s, ls_filter, SearchOption.AllDirectories);
