@@ -22,4 +22,8 @@ mariadb --no-defaults -S "$db/sock" -uroot -e "create database backend_test char
 export BACKEND_MARIADB="127.0.0.1:$port"
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 cd out
+# VipDevice loads the card driver by a backslash path (MONO_IOMAP finds the file), under which
+# Mono neither reads the driver's .config nor looks in out/ for libmwcyurf32.so: the dynamic
+# loader finds it here.
+export LD_LIBRARY_PATH="$PWD${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
 MONO_IOMAP=all xvfb-run -a ./testhost "$runner" Tests.dll -noshadow -parallel none "$@"
