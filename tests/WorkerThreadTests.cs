@@ -9,7 +9,7 @@ using Xunit;
 
 public class WorkerThreadTests
 {
-    /// <summary>Closes the modal boxes as a user would, until the thread that shows them ends;
+    /// <summary>Closes the message boxes as a user would, until the thread that shows them ends;
     /// returns how many it closed.</summary>
     internal static int CloseBoxes(Thread thread)
     {
@@ -17,7 +17,7 @@ public class WorkerThreadTests
         int closed = 0;
         while (thread.IsAlive && clock.Elapsed.TotalSeconds < 30)
         {
-            foreach (var form in Application.OpenForms.Cast<Form>().ToArray())
+            foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().DeclaringType == typeof(MessageBox)).ToArray())
                 try { form.Invoke((Action)form.Close); closed++; } catch (Exception) { }
             thread.Join(100);
         }
