@@ -46,7 +46,7 @@ public class AppInitTests
             Assert.Equal("Jalmevik Forest", MsgBox.Caption);
 
             // F's filters drop expected exceptions; the hooks save the others as logs\*.xerr.
-            var xerrs = Directory.GetFiles(logs, "*.xerr").Length;
+            var xerrs = Directory.CreateDirectory(logs).GetFiles("*.xerr").Length;
             g.xerr.save_exception(new WarningException("expected"));
             g.xerr.save_exception(new SocketException((int)SocketError.ConnectionReset));
             Application.OnThreadException(new Exception("hooked " + m));
