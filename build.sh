@@ -9,7 +9,7 @@ for p in mono-complete mariadb-server xvfb xauth gcc make libssl-dev libsqlite3-
 done
 if ((${#need[@]})); then
   apt-get update
-  DEBIAN_FRONTEND=noninteractive apt-get install -y --no-install-recommends "${need[@]}"
+  DEBIAN_FRONTEND=noninteractive apt-get install -y "${need[@]}"
 fi
 dotnet build Backend.slnx -nologo -v q
 make -s -C stubs/native OUT="$PWD/out"
