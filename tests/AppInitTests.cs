@@ -22,10 +22,7 @@ public class AppInitTests
         var logs = Path.Combine(dir, "logs");
         var cfg = Path.Combine(dir, "x.cfg");
         var store = Path.Combine(Path.GetTempPath(), "reports-" + Guid.NewGuid().ToString("N"));
-        var free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        var port = ((IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
+        var port = ServiceTests.FreePort();
         var server = Process.Start(new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName,
             "ReportServer.exe \"" + store + "\" " + port) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
         var proxy = WebRequest.DefaultWebProxy;

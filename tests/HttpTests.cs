@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Jalmevik;
@@ -13,21 +12,12 @@ using Xunit;
 // stand-in (out/WebService, see stubs/WebService).
 public class HttpTests
 {
-    static int FreePort()
-    {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
-    }
-
     [Fact]
     public void RequestsCarryQueryBodyAndHeaders()
     {
         var proxy = WebRequest.DefaultWebProxy;
         WebRequest.DefaultWebProxy = null;
-        var url = "http://127.0.0.1:" + FreePort() + "/";
+        var url = "http://127.0.0.1:" + ServiceTests.FreePort() + "/";
         var listener = new HttpListener();
         listener.Prefixes.Add(url);
         listener.Start();
@@ -79,7 +69,7 @@ public class HttpTests
     {
         var proxy = WebRequest.DefaultWebProxy;
         WebRequest.DefaultWebProxy = null;
-        int port = FreePort();
+        int port = ServiceTests.FreePort();
         var tmp = Path.Combine(Path.GetTempPath(), "asmx-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(tmp);
         // The Mono runtime (the test host) runs the stand-in; ASP.NET keeps its files in tmp.
@@ -95,7 +85,7 @@ public class HttpTests
             var url = "http://127.0.0.1:" + port + "/Stock.asmx";
             Assert.Equal(7.5m, n_httpobject.InvokeWebService(url, "Total", new object[] { 2.5m, 3 }));
             Assert.Null(n_httpobject.InvokeWebService(url, "Missing", new object[0]));
-            Assert.Null(n_httpobject.InvokeWebService("http://127.0.0.1:" + FreePort() + "/Stock.asmx", "Total", new object[] { 1m, 1 }));
+            Assert.Null(n_httpobject.InvokeWebService("http://127.0.0.1:" + ServiceTests.FreePort() + "/Stock.asmx", "Total", new object[] { 1m, 1 }));
         }
         finally
         {
