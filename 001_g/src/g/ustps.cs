@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net.Sockets;
 using System.Reflection;
 
 namespace g
@@ -27,8 +28,8 @@ namespace g
         protected override void Serve()
         {
             var stream = Client.GetStream();
-            // Unbuffered: a direct method may wait for the client's next byte after its answer.
             Reader = new BufferedStream(stream);
+            // Unbuffered: a direct method may wait for the client's next byte after its answer.
             Writer = stream;
             int request;
             var open = true;
@@ -43,8 +44,11 @@ namespace g
                     else
                         throw new InvalidDataException("unknown request " + request);
                 }
-                catch (Exception e) when (!(e is IOException))
+                catch (Exception e)
                 {
+                    // The connection's own end or failure closes it; a method's failure, whatever its type, is answered.
+                    if (e is TargetInvocationException) e = e.InnerException;
+                    else if (e is EndOfStreamException || e.InnerException is SocketException) throw;
                     xerr.save_exception(e);
                     Writer.WriteByte(0xFF);
                     xapi.write(Writer, 1);
@@ -59,17 +63,7 @@ namespace g
             OnPreStringMethod(name);
             var method = GetType().GetMethod(name, BindingFlags.Public | BindingFlags.Instance, null, new[] { typeof(string) }, null);
             if (method == null || method.ReturnType != typeof(string)) throw new MissingMethodException(GetType().Name, name);
-            string result;
-            try
-            {
-                result = (string)method.Invoke(this, new object[] { argument });
-            }
-            catch (TargetInvocationException e)
-            {
-                // Keeps the method's own stack trace for the saved error file.
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-                throw;
-            }
+            var result = (string)method.Invoke(this, new object[] { argument });
             Writer.WriteByte(0x00);
             xapi.write_string_x4(Writer, result);
         }
