@@ -1,19 +1,18 @@
 // Stand-in for the update server that base_function.GetUpdatePackage and UnimassService reach
-// through ConnectPipe (port 7195). It is the project's own ForestToken served by g.tcpslistener,
-// with the string method GetUpdatePackage: the files of the package folder given on the command
-// line are zipped into TEMP in the program folder, where the client fetches (and clears) them
-// with DGetFile. An empty package folder means nothing new ("").
+// through ConnectPipe (port 7195), written from that caller: a token of its own on g.ustps, served
+// by g.tcpslistener, with the string method GetUpdatePackage (the files of the package folder given
+// on the command line are zipped into TEMP in the program folder; an empty package folder means
+// nothing new, "") and the direct method DGetFile as far as ConnectPipe uses it.
 // Run: out/UpdateServer out/UpdateServer.exe <package folder> [port]; EXIT or end of input stops.
 using System;
 using System.IO;
 using g;
 using Ionic.Zip;
 using Jalmevik;
-using Jalmevik.Forest;
 
 namespace UpdateServer
 {
-    public class UpdateToken : ForestToken
+    public class UpdateToken : ustps
     {
         public static string PackageFolder;
 
@@ -30,6 +29,21 @@ namespace UpdateServer
             }
             Log.Write(LogLevel.L1, "GetUpdatePackage {0}: {1}", module, name);
             return name;
+        }
+
+        // DGetFile: the flag byte, the x1 folder and the x1 file name; answers 0x00 + int length + the
+        // bytes (a missing file: ustps's 0xFF error answer), then reads the clear byte: 1 deletes the file.
+        protected override bool OnDirectMethod()
+        {
+            xapi.read_string_x1(Reader); // "DGetFile", the only direct method ConnectPipe calls
+            Reader.ReadByte();
+            var file = NoName.ApplicationPath + "\\" + xapi.read_string_x1(Reader) + "\\" + xapi.read_string_x1(Reader);
+            var data = File.ReadAllBytes(file);
+            Writer.WriteByte(0x00);
+            xapi.write(Writer, data.Length);
+            Writer.Write(data, 0, data.Length);
+            if (Reader.ReadByte() == 1) File.Delete(file);
+            return true;
         }
     }
 
