@@ -69,10 +69,10 @@ public class MariaDBTests
             Assert.Equal(1146, e.Number);
             Assert.Equal(3, db.GetInt32("select count(*) from data_j9_t"));
 
-            // Arguments bind by position as param1, param2; the return value is the routine's.
-            db.Execute("drop function if exists data_j9_f; create function data_j9_f(param1 int, param2 int) returns int begin insert into data_j9_t(id) values(param1); return param1 * param2; end");
-            Assert.Equal(70, db.ExecuteProcedure("data_j9_f", 7, 10));
-            Assert.True(db.Exists("select 1 from data_j9_t where id = 7"));
+            // Arguments bind by position as param1, param2; a procedure's call returns 0.
+            db.Execute("drop procedure if exists data_j9_p; create procedure data_j9_p(param1 int, param2 int) insert into data_j9_t(id) values(param1 * param2)");
+            Assert.Equal(0, db.ExecuteProcedure("data_j9_p", 7, 10));
+            Assert.True(db.Exists("select 1 from data_j9_t where id = 70"));
 
             db.Execute("create or replace view data_j9_v as select id from data_j9_t");
             Assert.True(db.ExistsObject("data_j9_t", "U"));
@@ -80,15 +80,15 @@ public class MariaDBTests
             Assert.False(db.ExistsObject("data_j9_v", "U"));
             Assert.True(db.ExistsObject("data_j9_v", "V"));
             Assert.False(db.ExistsObject("data_j9_t", "V"));
-            Assert.True(db.ExistsObject("data_j9_f", "P"));
+            Assert.True(db.ExistsObject("data_j9_p", "P"));
             Assert.False(db.ExistsObject("data_j9_t", "P"));
-            Assert.True(db.ExistsObject("data_j9_f", "%"));
+            Assert.True(db.ExistsObject("data_j9_p", "%"));
             Assert.True(db.ExistsObject("data_j9_v", "%"));
             Assert.False(db.ExistsObject("data_j9_t' or '1'='1", "%"));
         }
         finally
         {
-            db.Execute("drop view if exists data_j9_v; drop function if exists data_j9_f; drop table if exists data_j9_t");
+            db.Execute("drop view if exists data_j9_v; drop procedure if exists data_j9_p; drop table if exists data_j9_t");
             db.Close();
         }
     }
@@ -101,16 +101,16 @@ public class MariaDBTests
         try
         {
             db.Execute("drop table if exists data_j9_src; drop table if exists data_j9_dst;"
-                + "create table data_j9_src(id int primary key, name varchar(20), amt decimal(10,2), memo varchar(20), ok bit(1));"
+                + "create table data_j9_src(id int primary key, name varchar(20), amt decimal(10,2), memo varchar(20), ok bit(1), dt datetime);"
                 + "create table data_j9_dst like data_j9_src");
-            db.Execute("insert into data_j9_src values(1, {0}, 3.5, null, 1), (2, {1}, null, 'x,y', 0)", db.ET("汉字'引号\\\\反斜"), db.ET("换\n行"));
+            db.Execute("insert into data_j9_src values(1, {0}, 3.5, null, 1, '2023-07-01 09:00:00'), (2, {1}, null, 'x,y', 0, null)", db.ET("汉字'引号\\\\反斜"), db.ET("换\n行"));
             string fields;
             db.BulkSelectIntoOutFile("select * from data_j9_src order by id", ref file, out fields);
-            Assert.Equal("`id`,`name`,`amt`,`memo`,`ok`", fields);
+            Assert.Equal("`id`,`name`,`amt`,`memo`,`ok`,`dt`", fields);
             Assert.StartsWith("'1','汉字\\'引号\\\\反斜','3.50',\\N,", File.ReadAllText(file, Talderex.DefaultEncoding));
             db.BulkLoadDataInFile("data_j9_dst", fields, file);
-            Assert.Equal(db.GetString("select group_concat(concat_ws('|', id, name, amt, memo, ok + 0) order by id) from data_j9_src"),
-                db.GetString("select group_concat(concat_ws('|', id, name, amt, memo, ok + 0) order by id) from data_j9_dst"));
+            Assert.Equal(db.GetString("select group_concat(concat_ws('|', id, name, amt, memo, ok + 0, dt) order by id) from data_j9_src"),
+                db.GetString("select group_concat(concat_ws('|', id, name, amt, memo, ok + 0, dt) order by id) from data_j9_dst"));
             Assert.Equal("汉字'引号\\反斜", db.GetString("select name from data_j9_dst where id = 1"));
         }
         finally

@@ -68,6 +68,8 @@ public class SQLDbConnectionTests : IDisposable
                 Assert.Equal("{\"id\":1,\"name\":\"苹果\",\"qty\":1.50,\"dt\":\"2024-01-05 10:11:12.000\"}\n"
                     + "{\"id\":2,\"name\":\"pear\",\"qty\":9.00,\"dt\":\"1900-01-01\"}\n", my.DataReaderToJson(dr));
             using (var dr = lite.GetReader("select id, name, qty from goods order by id"))
+                Assert.StartsWith("insert into data_j10_goods(id,qty) values", my.BuildMariaDBInsertStatement(dr, "data_j10_goods", "insert without=name"));
+            using (var dr = lite.GetReader("select id, name, qty from goods order by id"))
                 Assert.Equal("id\tname\tqty\n1\t苹果\t1.5\n2\tpear\t\n", lite.ConvertToText(dr, "withheader"));
 
             my.Execute("create index data_j10_ix on data_j10_goods(name)");

@@ -245,7 +245,11 @@ namespace Jalmevik.Data
                     {
                         builder.Append((value as string).Replace('\t', '\x07').Replace('\r', '\x08').Replace('\n', '\x0b'));
                     }
-                    else if (value is decimal || value is DateTime ||
+                    else if (value is bool)
+                    {
+                        builder.Append((bool)value ? "1" : "0");
+                    }
+                    else if (value is decimal || value is double || value is DateTime ||
                         value is long || value is ulong || value is uint ||
                         value is short || value is ushort ||
                         value is byte || value is sbyte)

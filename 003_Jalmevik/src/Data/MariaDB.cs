@@ -171,6 +171,12 @@ namespace Jalmevik.Data
             }
         }
 
+        // With a ReturnValue parameter MySql.Data calls the routine as a function, not a procedure.
+        protected override bool CreateProcedureReturnParameter(DbCommand cmd)
+        {
+            return false;
+        }
+
         public void BulkSelectIntoOutFile(
             string sql,
             ref string datafilename,
@@ -222,7 +228,7 @@ namespace Jalmevik.Data
                     {
                         sw.Write('\'');
                         var value =
-                            dr[i].ToString()
+                            (dr[i] is DateTime ? dr.GetDateTime(i).ToString("yyyy-MM-dd HH:mm:ss.fff") : dr[i].ToString())
                             .Replace("\\", "\\\\")
                             .Replace("'", "\\'")
                             .Replace("\n", "\\\n");

@@ -760,6 +760,8 @@ namespace Jalmevik.Forest
                 ls_without = "," + as_option.Substring(li_pos + 8).ToLower().Trim() + ",";
             if (as_option.IndexOf("replace") >= 0)
                 as_option = "replace";
+            else if (li_pos > 0)
+                as_option = as_option.Substring(0, li_pos).Trim();
             if (tbname == string.Empty) return string.Empty;
 
             //写入数据，使用按行解析，避免内存溢出
