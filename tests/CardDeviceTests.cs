@@ -51,6 +51,7 @@ public class CardDeviceTests : IDisposable
         var device = Device("card");
         var id = VipCard.NewCardId();
         string got;
+        Assert.Throws<ArgumentOutOfRangeException>(() => device.Write("12-34")); // leaves the card blank
         Assert.Equal(VipDeviceStatus.Okay, device.Write(id));
         Assert.Equal(VipDeviceStatus.Okay, device.Read(out got));
         Assert.Equal(id, got);

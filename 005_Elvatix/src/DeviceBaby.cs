@@ -359,12 +359,12 @@ namespace Elvatix
         {
             CheckHashValue();
 
+            byte[] block = ElvatixSchema.EncodeM1S5Block(card_id);
             // Order matters: the trailer is written with the default key first, then block 0 with
             // schemaKeyA, because the new trailer is what makes schemaKeyA valid. On a card
             // already written, this first write fails authentication and throws code 5.
             this.writeBlock(DeviceBaby.sec_num, 3, this.defaultKey, this.getVipCtrlBlock());
 
-            byte[] block = ElvatixSchema.EncodeM1S5Block(card_id);
             this.writeBlock(DeviceBaby.sec_num, 0, this.schemaKeyA, block);
 
             return VipDeviceStatus.Okay;
