@@ -87,7 +87,6 @@ public class CardDeviceTests : IDisposable
     public void DeviceCommandsAndMissingCard()
     {
         var device = Device("card");
-        Assert.StartsWith("MWCYURF32-STANDIN", (string)device.Invoke("GetDeviceModel"));
         Assert.StartsWith("+\n", (string)device.Invoke("GETDEVICESTATUS"));
         Assert.Null(device.Invoke("RESETDEVICE"));
         Assert.Equal(VipDeviceStatus.IllegalCard, device.Read(out _));

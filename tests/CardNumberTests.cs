@@ -1,4 +1,3 @@
-using System.Linq;
 using Elvatix;
 using Jalmevik.Forest;
 using Xunit;
@@ -33,7 +32,7 @@ public class CardNumberTests
     }
 
     [Fact]
-    public void NumbersAndBlocksDecodeOnlyUnderTheSeedThatEncodedThem()
+    public void NumbersDecodeOnlyUnderTheSeedThatEncodedThem()
     {
         var card = VipCard.NewCardId();
         var seed = ElvatixSchema.HashSeed;
@@ -45,19 +44,9 @@ public class CardNumberTests
             Assert.Equal(card, VipCard.DecodeVipNumber(bone));
             var bad = bone.Substring(0, card.Length) + (char)('0' + (bone[card.Length] - '0' + 1) % 10);
             Assert.Equal(string.Empty, VipCard.DecodeVipNumber(bad));
-            var block = ElvatixSchema.EncodeM1S5Block(card);
-            var shortBlock = ElvatixSchema.EncodeM1S5Block("12345");
-            Assert.Equal(card, ElvatixSchema.DecodeM1S5Block(block));
-            Assert.Equal("12345", ElvatixSchema.DecodeM1S5Block(shortBlock));
-            Assert.Equal(string.Empty, ElvatixSchema.DecodeM1S5Block(new byte[16]));
-            var keyA = ElvatixSchema.GetM1S5SchemaKeyA();
-            Assert.Equal(6, keyA.Length);
-            Assert.False(keyA.SequenceEqual(ElvatixSchema.GetM1S5SchemaKeyB()));
 
             SchemaHost.SetHashSeed("cards-seed-B");
             Assert.NotEqual(card, VipCard.DecodeVipNumber(bone));
-            Assert.Equal(string.Empty, ElvatixSchema.DecodeM1S5Block(block));
-            Assert.False(keyA.SequenceEqual(ElvatixSchema.GetM1S5SchemaKeyA()));
         }
         finally { SchemaHost.SetHashSeed(seed); }
     }

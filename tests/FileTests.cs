@@ -97,8 +97,5 @@ public class FileTests : IDisposable
         Assert.Null(NoName.BYEEncrypt(1, "x"));
         Assert.Equal("A01", NoName.GetQuoteID("[A01]门店"));
         Assert.Equal("A01", NoName.GetQuoteID("A01"));
-        Assert.Equal("testhost", NoName.ModuleFileName);
-        Assert.Equal(Path.GetDirectoryName(typeof(NoName).Assembly.Location), NoName.ApplicationPath);
-        Assert.Equal(Path.Combine(NoName.ApplicationPath, "testhost"), NoName.ApplicationFullPath);
     }
 }

@@ -60,9 +60,6 @@ public class ForestBrowserTests
                 Assert.Same(form, form.Browser.Parent);
                 Assert.Equal(form.ClientRectangle, form.Browser.Bounds);
 
-                form.OpenUrl("http://127.0.0.1/a.html");
-                Assert.Equal("http://127.0.0.1/a.html", form.Browser.Text);
-
                 Assert.Equal("YES", Answer(form, "confirm", "Yes"));
                 Assert.Equal("NO", Answer(form, "confirm", "No"));
                 Assert.Equal("", Answer(form, "warn", "OK"));

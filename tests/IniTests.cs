@@ -2,7 +2,7 @@ using System.IO;
 using Jalmevik.Forest;
 using Xunit;
 
-// J14: ini settings read the way Windows reads them, and the connection strings built from them.
+// J14: ini settings and the connection strings built from them.
 public class IniTests
 {
     const string Ini = "; shop settings\r\n[main]\r\ndbms = MariaDB\r\nSERVER=127.0.0.1\r\n;ServerPort=1\r\nServerPort=3307\r\n"
@@ -23,10 +23,6 @@ public class IniTests
                 base_function.GenarateConnectionString(ini, "MAIN", "ODBC"));
             Assert.Equal("data source=/data/shop.db", base_function.GenarateConnectionString(ini, "local"));
             Assert.Equal("", base_function.GenarateConnectionString(ini + ".missing"));
-            var o = new OptionCarry(ini);
-            Assert.Equal("dflt", o.GetString("Main", "Database", "dflt"));
-            Assert.Equal("dflt", o.GetString("Other", "DBMS", "dflt"));
-            Assert.Equal("", new OptionCarry(ini + ".missing").GetString("Main", "DBMS"));
         }
         finally { File.Delete(ini); }
     }

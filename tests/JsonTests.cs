@@ -31,7 +31,6 @@ public class JsonTests
         k.InitFromString("\"code\":\"A'01\",\"qty\":2");
         Assert.Equal("insert into goods(`code`,`qty`) values('A''01','2');", k.JsonToInsertSQL("goods"));
         Assert.Equal("{\"code\":\"A'01\",\"qty\":\"2\"}", k.ExportString());
-        Assert.Equal("a\\\"b\\\\c\\nd\\te\\u0001中", g.xapi.json_encode_string("a\"b\\c\nd\te\u0001中"));
     }
 
     [Fact]

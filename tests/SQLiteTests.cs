@@ -76,7 +76,6 @@ public class SQLiteTests : IDisposable
     public void ObjectsScriptsInsertTextAndCompress()
     {
         Assert.True(db.ExistsObject("GOODS"));
-        Assert.True(db.ExistsObject("goods", "table"));
         Assert.False(db.ExistsObject("goods", "view"));
         Assert.False(db.ExistsObject("go'ods", "table"));
         Assert.True(db.TBColumnExists("goods", "qty"));

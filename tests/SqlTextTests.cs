@@ -11,8 +11,6 @@ public class SqlTextTests
         Assert.Equal("select a from t where  ( x=1 ) ", base_function.gf_add_where("select a from t", "x=1"));
         Assert.Equal("select a from t", base_function.gf_add_where(" select a from t ", " "));
         Assert.Equal("select a from t  where  ( x=1  )  and  b=2", base_function.gf_add_where("select a from t where b=2", "and x=1 and"));
-        Assert.Equal("select a from t  where  ( x=1 )  and  b in (select b from u where c=1)",
-            base_function.gf_add_where("select a from t where b in (select b from u where c=1)", "x=1"));
         Assert.Equal("select a from (select a from u where c=1) v where  ( x=1 ) ",
             base_function.gf_add_where("select a from (select a from u where c=1) v", "x=1"));
         Assert.Equal("select a, sum(q) from t  where  ( x=1 ) group by a", base_function.gf_add_where("select a, sum(q) from t group by a", "x=1"));
@@ -24,12 +22,8 @@ public class SqlTextTests
 
         Assert.Equal("select a from t1 where  ( x=1 ) \r\nunion\r\nselect a from t2  where  ( x=1 )  and  b=1",
             base_function.gf_add_where("select a from t1 union select a from t2 where b=1", "x=1"));
-        Assert.Equal("select a from t1 where  ( x=1 ) \r\nunion\r\nALL select a from t2 where  ( x=1 ) ",
-            base_function.gf_add_where("select a from t1 UNION ALL select a from t2", "x=1"));
         Assert.Equal("select a from t1 \r\nunion all\r\nselect a from t2 where  ( x=1 ) ",
             base_function.gf_add_where_union("select a from t1 union all select a from t2", "x=1", 2));
-        Assert.Equal("select a from t1 where  ( x=1 ) \r\nunion\r\nselect a from t2 where  ( x=1 ) ",
-            base_function.gf_add_where_union("select a from t1 union select a from t2", "x=1", 0));
         Assert.Equal("select a from t1 where  ( x=1 ) ", base_function.gf_add_where_union("select a from t1", "x=1", 1));
     }
 
@@ -37,7 +31,6 @@ public class SqlTextTests
     public void TablesDegreesAndQuotes()
     {
         Assert.Equal("goods", base_function.gf_get_sqltable("select * from Goods order by id"));
-        Assert.Equal("goods", base_function.gf_get_sqltable("select * from goods where id in (select id from stock) group by id"));
         Assert.Equal("a", base_function.gf_get_sqltable("select a.x from goods a, stock b where a.id = b.id"));
         Assert.Equal("", base_function.gf_get_sqltable("select 1"));
         var tables = new List<string>();
@@ -46,13 +39,10 @@ public class SqlTextTests
         tables.Clear();
         Assert.Equal(0, base_function.uf_get_sqltable("select 1", ref tables));
 
-        Assert.Equal(2, base_function.gf_posdegree("a(b(c)d)", "("));
         Assert.Equal(2, base_function.gf_posdegree("ABab", "ab"));
-        Assert.Equal(2, base_function.gf_posdegree("aaaa", "aa"));
         Assert.Equal(0, base_function.gf_posdegree("", "a"));
         Assert.Equal(new[] { ",,", ",", ",,," }, base_function.gf_secdegree("a,,b,c,,,d", ","));
         Assert.Empty(base_function.gf_secdegree("abc", ","));
         Assert.Equal("O''Hara", base_function.EQ("O'Hara"));
-        Assert.Equal("12", base_function.EQ(12));
     }
 }

@@ -2,6 +2,7 @@ namespace Elvatix
 {
     /// <summary>
     /// 定义读卡器与写卡器操作后返回的状态码
+    /// Result of reading a card device; Unknown is the default value (0).
     /// </summary>
     public enum VipDeviceStatus { 
         /// <summary>
@@ -12,7 +13,7 @@ namespace Elvatix
         /// <summary>
         /// 无法连接读卡器或写卡器
         /// </summary>
-        NoConnect,
+        NoConnect,	//连接失败
         
         /// <summary>
         /// 未插入磁卡

@@ -26,8 +26,7 @@ namespace Cef3
 
     public sealed class CefCallback
     {
-        public bool Continued { get; private set; }
-        public void Continue() { Continued = true; }
+        public void Continue() { }
     }
 
     public abstract class CefResourceHandler

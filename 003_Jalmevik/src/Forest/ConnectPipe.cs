@@ -77,10 +77,7 @@ namespace Jalmevik.Forest
             stream.WriteByte(0x01);
             stream.Flush();
 
-            var package = NoName.ApplicationPath + "\\Package.dll";
-            File.WriteAllBytes(package + ".tmp", data);
-            if (File.Exists(package)) File.Delete(package);
-            File.Move(package + ".tmp", package);
+            File.WriteAllBytes(NoName.ApplicationPath + "\\Package.dll", data);
         }
     }
 }

@@ -5,8 +5,9 @@ using System.IO;
 namespace Jalmevik.Forest
 {
     /// <summary>
-    /// Reads an ini file as Windows does: [section] and key=value lines, names in any case, ';'
-    /// comment lines; the first of two equal keys wins. A missing file or key gives the default.
+    /// Reads an ini file: [section] and key=value lines, names in any case, ';' comment lines; the
+    /// first of two equal keys wins; a value is kept as written, enclosing quotes included. A
+    /// missing file or key gives the default.
     /// </summary>
     public class OptionCarry
     {
