@@ -26,6 +26,8 @@ public class MariaDBTests
         db.Password = "p";
         db.Database = "d";
         Assert.Equal("Data Source=other;Port=3307;User ID=u;Password=p;Database=d;", db.ConnectionString);
+        db.Option = "Allow User Variables=true;";
+        Assert.Equal("Data Source=other;Port=3307;User ID=u;Password=p;Database=d;Allow User Variables=true;", db.ConnectionString);
         Assert.Throws<ArgumentOutOfRangeException>(() => db.Server = "h:65536");
         Assert.Throws<ArgumentOutOfRangeException>(() => db.Port = 70000);
         Assert.Throws<ArgumentNullException>(() => db.Server = null);
@@ -48,6 +50,10 @@ public class MariaDBTests
             Assert.Equal(4, db.GetInt32("select s from data_j9_t"));
             Assert.Equal(1, db.GetInt32("select count(*) from data_j9_t"));
             Assert.Equal(1L, db.GetInt64("select count(*) from data_j9_t"));
+            // The getters convert the box the provider gives: int, decimal, long.
+            Assert.Equal(1L, db.GetInt64("select id from data_j9_t"));
+            Assert.Equal(2.25f, db.GetFloat("select d from data_j9_t"));
+            Assert.Equal(1m, db.GetDecimal("select count(*) from data_j9_t"));
             Assert.Equal(new DateTime(2024, 1, 5, 10, 11, 12), db.GetDateTime("select dt from data_j9_t"));
             using (var dr = db.GetReader("select id, name from data_j9_t"))
             {

@@ -129,6 +129,7 @@ namespace Jalmevik.Data
                     if (this.Username != null) cs = cs + "User ID=" + this.Username + ";";
                     if (this.Password != null) cs = cs + "Password=" + this.Password + ";";
                     if (this.Database != null) cs = cs + "Database=" + this.Database + ";";
+                    if (this.Option != null) cs = cs + this.Option;
                     base.ConnectionString = cs;
                 }
                 return base.ConnectionString;
@@ -182,9 +183,8 @@ namespace Jalmevik.Data
             ref string datafilename,
             out string fields)
         {
-            var dr = this.GetReader(sql);
-            BulkSelectIntoOutFile(dr, ref datafilename, out fields);
-            dr.Close();
+            using (var dr = this.GetReader(sql))
+                BulkSelectIntoOutFile(dr, ref datafilename, out fields);
         }
 
         public static void BulkSelectIntoOutFile(
@@ -206,9 +206,9 @@ namespace Jalmevik.Data
                 string.IsNullOrEmpty(datafilename) ?
                 Path.GetTempFileName() :
                 datafilename;
-            var sw = new StreamWriter(
+            using (var sw = new StreamWriter(
                 filename, false, Talderex.DefaultEncoding,
-                10 * 1024 * 1024);
+                10 * 1024 * 1024))
             while (dr.Read())
             {
                 for (int i = 0; i < dr.FieldCount; i++)
@@ -239,7 +239,6 @@ namespace Jalmevik.Data
                 sw.Write('\n');
             }
 
-            sw.Close();
             datafilename = filename;
         }
 

@@ -123,7 +123,7 @@ namespace Jalmevik.Data
             if (obj == null || obj is DBNull)
                 return 0;
             else
-                return (long)obj;
+                return Convert.ToInt64(obj);
         }
 
         public long GetInt64(string format, params object[] args)
@@ -141,7 +141,7 @@ namespace Jalmevik.Data
             if (obj == null || obj is DBNull)
                 return 0.0f;
             else
-                return (float)obj;
+                return Convert.ToSingle(obj);
         }
 
         public float GetFloat(string format, params object[] args)
@@ -179,7 +179,7 @@ namespace Jalmevik.Data
             if (obj == null || obj is DBNull)
                 return decimal.Zero;
             else
-                return (decimal)obj;
+                return Convert.ToDecimal(obj);
         }
 
         public decimal GetDecimal(string format, params object[] args)

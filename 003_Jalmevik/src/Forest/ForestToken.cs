@@ -40,10 +40,9 @@ namespace Jalmevik.Forest
                 return;
             }
 
-            Writer.WriteByte((byte)0x00);
-
             var buffer = new byte[0x10000];
             var full2 = fullname + "." + DateTime.Now.Ticks + ".tmp";
+            var answered = false;
             try
             {
                 if (zipEncode)
@@ -60,6 +59,8 @@ namespace Jalmevik.Forest
 
                 using (var fs = new FileStream(full2, FileMode.Open, FileAccess.Read))
                 {
+                    Writer.WriteByte((byte)0x00);
+                    answered = true;
                     xapi.write(Writer, (int)fs.Length);
                     int len;
                     while ((len = fs.Read(buffer, 0, buffer.Length)) > 0)
@@ -73,6 +74,11 @@ namespace Jalmevik.Forest
             {
                 Log.Write(exc.Message);
                 xerr.save_exception(exc, true);
+                if (!answered)
+                {
+                    write_error(exc.Message);
+                    return;
+                }
             }
             finally
             {
