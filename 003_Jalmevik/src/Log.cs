@@ -151,18 +151,21 @@ namespace Jalmevik
             #region - trace -
             if (UseUdpTracer)
             {
-                if (_udp_tracer_socket == null)
+                lock (loglock)
                 {
-                    _udp_tracer_socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                    _udp_tracer_ipep = new IPEndPoint(IPAddress.Parse("127.0.0.1"), 7777);
-                }
-                try
-                {
-                    _udp_tracer_socket.SendTo(Encoding.UTF8.GetBytes(_udp_tracer_counter++.ToString("d04") + " " + text + Environment.NewLine), _udp_tracer_ipep);
-                }
-                catch (SocketException ex)
-                {
-                    MsgBox.SaveException(ex);
+                    if (_udp_tracer_socket == null)
+                    {
+                        _udp_tracer_socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                        _udp_tracer_ipep = new IPEndPoint(IPAddress.Parse("127.0.0.1"), 7777);
+                    }
+                    try
+                    {
+                        _udp_tracer_socket.SendTo(Encoding.UTF8.GetBytes(_udp_tracer_counter++.ToString("d04") + " " + text + Environment.NewLine), _udp_tracer_ipep);
+                    }
+                    catch (SocketException ex)
+                    {
+                        MsgBox.SaveException(ex);
+                    }
                 }
             }
             #endregion

@@ -79,6 +79,7 @@ namespace Elvatix
                 // thrown.
                 if (innerdevid <= 0 || (code = rf_srd_snr(innerdevid, 16, new byte[16])) != 0)
                 {
+                    if (innerdevid > 0) rf_closeusb(innerdevid);
                     innerdevid = rf_openusb();
                     Debug.Print("rf_openusb: {0}", innerdevid);
                     VipDeviceException.Check(innerdevid > 0, 1, code, "无法连接读写器。");

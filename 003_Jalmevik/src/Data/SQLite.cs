@@ -71,6 +71,8 @@ namespace Jalmevik.Data
             DbCommand dcCmd = this.BaseConnection.CreateCommand();
             dcCmd.Transaction = dtTran;
             dcCmd.CommandType = CommandType.Text;
+            using (dtTran)
+            using (dcCmd)
             using (StreamReader srTextReader = new StreamReader(SQLFile))
             {
                 try

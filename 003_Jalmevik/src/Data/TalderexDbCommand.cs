@@ -86,10 +86,8 @@ namespace Jalmevik.Data
             // The table name and the keys are inserted into the SQL as they are.
             __Command.CommandText = string.Format("INSERT {3} INTO {0}({1}) VALUES({2})", __TableName, bname, bvalue, orreplace ? " OR REPLACE" : "");
 
-            int result = __Command.ExecuteNonQuery();
-            __Command.Dispose();
-
-            return result;
+            using (__Command)
+                return __Command.ExecuteNonQuery();
         }
 
         public virtual int ExecuteUpdate(int pkid)
@@ -113,10 +111,8 @@ namespace Jalmevik.Data
             // pkid is an int, so the WHERE clause formats as a plain number, for example id=42.
             __Command.CommandText = string.Format("UPDATE {0} SET {1} WHERE id={2}", __TableName, bset, pkid);
 
-            int result = __Command.ExecuteNonQuery();
-            __Command.Dispose();
-
-            return result;
+            using (__Command)
+                return __Command.ExecuteNonQuery();
         }
         #endregion
     }

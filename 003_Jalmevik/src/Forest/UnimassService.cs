@@ -78,9 +78,8 @@ namespace Jalmevik.Forest
             if (File.Exists(pkgpath)) {
                 try {
                     if (!Directory.Exists(pkgdir)) Directory.CreateDirectory(pkgdir);
-                    var zipfile = new ZipFile(pkgpath, Encoding.Default);
-                    zipfile.ExtractAll(NoName.ApplicationPath + "\\Package\\", ExtractExistingFileAction.OverwriteSilently);
-                    zipfile.Dispose();
+                    using (var zipfile = new ZipFile(pkgpath, Encoding.Default))
+                        zipfile.ExtractAll(NoName.ApplicationPath + "\\Package\\", ExtractExistingFileAction.OverwriteSilently);
                     File.Delete(pkgpath);
                 } catch (Exception e) {
                     MsgBox.SaveException(e);
@@ -140,10 +139,12 @@ namespace Jalmevik.Forest
                 if (count >= 100) {
                     // 这个服务正式部署时必须是开机自启，否则不方便以后的远程tunnel
 
-                    var tmpbat = System.IO.Path.GetTempFileName() + ".bat";
+                    var tmpfile = System.IO.Path.GetTempFileName();
+                    var tmpbat = tmpfile + ".bat";
                     System.IO.File.WriteAllText(tmpbat, 
                         "net stop " + this.ServiceName + "\r\n"
                         + "net start " + this.ServiceName + "\r\n"
+                        + "del " + tmpfile + "\r\n"
                         + "del " + tmpbat
                         );
                     System.Diagnostics.ProcessStartInfo psiX = new System.Diagnostics.ProcessStartInfo();
@@ -195,8 +196,8 @@ namespace Jalmevik.Forest
                         conn.Open(cfgFile, "Main");
                     } catch {
                         try {
-                            System.ServiceProcess.ServiceController svcCtrl = new ServiceController(provider);
-                            svcCtrl.Start();
+                            using (System.ServiceProcess.ServiceController svcCtrl = new ServiceController(provider))
+                                svcCtrl.Start();
                         } catch { }
                     }
                 } finally {

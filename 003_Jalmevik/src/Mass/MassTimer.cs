@@ -45,7 +45,7 @@ namespace Jalmevik.Mass
             __InnerTimer.Dispose();
             if (remove)
             {
-                __Timers.Remove(this);
+                lock (__Timers) __Timers.Remove(this);
             }
         }
 
@@ -72,17 +72,20 @@ namespace Jalmevik.Mass
         public static MassTimer StartTimer(TimerRouter router, int periodSecond, int dueSecond, bool allowLog)
         {
             var timer = new MassTimer(router, allowLog, dueSecond, periodSecond);
-            __Timers.Add(timer);
+            lock (__Timers) __Timers.Add(timer);
             return timer;
         }
 
         public static void StopTimers()
         {
-            foreach (var timer in __Timers)
+            lock (__Timers)
             {
-                timer.Stop(false);
+                foreach (var timer in __Timers)
+                {
+                    timer.Stop(false);
+                }
+                __Timers.Clear();
             }
-            __Timers.Clear();
         }
         #endregion
 

@@ -202,10 +202,8 @@ namespace Jalmevik.Mass
 
             try
             {
-                ServiceController sc = new ServiceController(svcname);
-
-                sc.Start();
-                sc.Close();
+                using (ServiceController sc = new ServiceController(svcname))
+                    sc.Start();
 
                 Log.Write(LogLevel.L1, "service started.");
                 MessageBox.Show("服务已经安装并启动成功。", svcname, MessageBoxButtons.OK, MessageBoxIcon.Asterisk
@@ -225,10 +223,9 @@ namespace Jalmevik.Mass
 
             try
             {
-                ServiceController sc = new ServiceController(svcname);
-                if (sc.Status == System.ServiceProcess.ServiceControllerStatus.Running)
-                    sc.Stop();
-                sc.Close();
+                using (ServiceController sc = new ServiceController(svcname))
+                    if (sc.Status == System.ServiceProcess.ServiceControllerStatus.Running)
+                        sc.Stop();
 
                 Log.Write(LogLevel.L1, "service stopped.");
             }
