@@ -105,6 +105,10 @@ public class ForestBrowserTests
                 Assert.StartsWith("200 application/octet-stream\r\n", browser.Text);
                 browser.OpenUrl("res://test/none.html");
                 Assert.Equal("404 text/html\r\nNOT FOUND", browser.Text);
+                // Larger than one of the engine's reads.
+                ForestBrowser.loadres = path => new MemoryStream(Encoding.UTF8.GetBytes(new string('x', 70000)));
+                browser.OpenUrl("res://test/big.js");
+                Assert.Equal("200 text/javascript\r\n" + new string('x', 70000), browser.Text);
             }
             finally { ForestBrowser.loadres = null; browser.Dispose(); }
         });

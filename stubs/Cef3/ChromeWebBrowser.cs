@@ -59,8 +59,17 @@ namespace Ellenor
             handler.GetResponseHeaders(response, out long length, out string redirect);
             using (var body = new MemoryStream())
             {
-                handler.ReadResponse(body, (int)length, out int read, callback);
-                return response.Status + " " + response.MimeType + "\r\n" + Encoding.UTF8.GetString(body.ToArray(), 0, read);
+                // As the engine reads: into a buffer of fixed size (no more than the bytes still due,
+                // when the length is known), again until they are all read or the handler returns false.
+                var buffer = new byte[32768];
+                for (long left = length; left != 0;)
+                {
+                    int size = left > 0 && left < buffer.Length ? (int)left : buffer.Length;
+                    if (!handler.ReadResponse(new MemoryStream(buffer, 0, size), size, out int read, callback) || read == 0) break;
+                    body.Write(buffer, 0, read);
+                    left -= read;
+                }
+                return response.Status + " " + response.MimeType + "\r\n" + Encoding.UTF8.GetString(body.ToArray());
             }
         }
     }

@@ -12,6 +12,7 @@ namespace g
     class EmbedResourceHandler : CefResourceHandler
     {
         EmbedResource __res = null;
+        int __pos = 0;
         /// <summary>
         /// Shared by every handler and never cleared, so a resource found once stays cached for the
         /// life of the process.
@@ -108,12 +109,13 @@ namespace g
             }
             else
             {
-                // The cached stream is reused by other requests, so it is rewound before each
-                // copy.
-                __res.data.Seek(0, SeekOrigin.Begin);
-                // The whole body is written in one call, whatever bytesToRead is.
-                __res.data.CopyTo(response);
-                bytesRead = __res.length;
+                // The cached stream is reused by other requests, so each read seeks to this
+                // request's own position, and writes no more than bytesToRead.
+                __res.data.Seek(__pos, SeekOrigin.Begin);
+                var buf = new byte[Math.Min(bytesToRead, __res.length - __pos)];
+                bytesRead = __res.data.Read(buf, 0, buf.Length);
+                response.Write(buf, 0, bytesRead);
+                __pos += bytesRead;
             }
             
             return true;
