@@ -34,7 +34,7 @@ namespace druglibs
         }
         public String GetString(string key)
         {
-            return this[key].ToString();
+            return this[key]?.ToString();
         }
 
         public int GetInt32(string key)
@@ -99,6 +99,7 @@ namespace druglibs
             httpReq.UserAgent = "Apache-HttpClient/4.2 (java 1.5)";
             httpReq.Accept = "application/json;charset=\"UTF-8\"";
             httpReq.Headers.Add("Accept-Encoding", "gzip, deflate");
+            httpReq.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
             httpReq.CookieContainer = cookieContainer;
             httpRes = httpReq.GetResponse() as HttpWebResponse;
 

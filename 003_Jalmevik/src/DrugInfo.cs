@@ -51,7 +51,7 @@ namespace Jalmevik
 
         public string GetString(string key)
         {
-            return this[key].ToString();
+            return this[key]?.ToString();
         }
 
         public int GetInt32(string key)
@@ -118,6 +118,7 @@ namespace Jalmevik
             request.UserAgent = "Apache-HttpClient/4.2 (java 1.5)";
             request.Accept = "application/json;charset=\"UTF-8\"";
             request.Headers.Add("Accept-Encoding", "gzip, deflate");
+            request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
             request.CookieContainer = cookies;
 
             response = (HttpWebResponse)request.GetResponse();

@@ -3,10 +3,11 @@
 // fixed portal addresses reach it through http_proxy. Sign-in is not rebuilt: /login hands out a flow
 // key ("key;service"); submitting an issued key (execution=) gives a session cookie for the portal's
 // domain. getCodeInfo?code= answers the code's JSON from DrugPortal.json, 404 for an unknown code and
-// 401 without a session.
+// 401 without a session. A body goes gzip-compressed when the request's Accept-Encoding takes gzip.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -52,7 +53,7 @@ namespace DrugPortal
             {
                 StreamReader reader = new StreamReader(stream, Encoding.ASCII);
                 string[] line = (reader.ReadLine() ?? "").Split(' ');
-                string host = "localhost", cookie = "";
+                string host = "localhost", cookie = "", accept = "";
                 for (string h; !string.IsNullOrEmpty(h = reader.ReadLine());)
                 {
                     int colon = h.IndexOf(':');
@@ -60,6 +61,7 @@ namespace DrugPortal
                     string name = h.Substring(0, colon).Trim().ToLowerInvariant(), value = h.Substring(colon + 1).Trim();
                     if (name == "host") host = value;
                     if (name == "cookie") cookie = value;
+                    if (name == "accept-encoding") accept = value;
                 }
                 int status = 400;
                 string body = "", setcookie = null;
@@ -70,9 +72,17 @@ namespace DrugPortal
                 }
                 Console.WriteLine("{0} {1} -> {2}", line[0], line.Length > 1 ? line[1] : "", status);
                 byte[] content = Encoding.UTF8.GetBytes(body);
+                bool gzip = accept.Contains("gzip");
+                if (gzip)
+                {
+                    MemoryStream packed = new MemoryStream();
+                    using (GZipStream zip = new GZipStream(packed, CompressionMode.Compress)) zip.Write(content, 0, content.Length);
+                    content = packed.ToArray();
+                }
                 string head = "HTTP/1.1 " + status + " " + (status == 200 ? "OK" : status == 401 ? "Unauthorized" : status == 404 ? "Not Found" : "Bad Request") + "\r\n"
                     + "Content-Type: " + (status == 200 && body.StartsWith("{") ? "application/json;charset=UTF-8" : "text/plain;charset=UTF-8") + "\r\n"
                     + "Content-Length: " + content.Length + "\r\nConnection: close\r\n"
+                    + (gzip ? "Content-Encoding: gzip\r\n" : "")
                     + (setcookie != null ? "Set-Cookie: " + setcookie + "\r\n" : "") + "\r\n";
                 byte[] header = Encoding.ASCII.GetBytes(head);
                 stream.Write(header, 0, header.Length);
