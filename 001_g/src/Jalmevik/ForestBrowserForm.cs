@@ -78,7 +78,7 @@ namespace Jalmevik
                 // An empty Title falls back to a fixed caption for each type.
                 case "warn": { MessageBox.Show(text, string.IsNullOrEmpty(Title) ? "警告" : Title, MessageBoxButtons.OK, MessageBoxIcon.Warning); } break;
                 case "error": { MessageBox.Show(text, string.IsNullOrEmpty(Title) ? "错误" : Title, MessageBoxButtons.OK, MessageBoxIcon.Error); } break;
-                case "confirm": { return MessageBox.Show(text, string.IsNullOrEmpty(Title) ? "确认" : Title, MessageBoxButtons.YesNo, MessageBoxIcon.Error) == DialogResult.Yes ? "YES" : "NO"; }
+                case "confirm": { return MessageBox.Show(text, string.IsNullOrEmpty(Title) ? "确认" : Title, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes ? "YES" : "NO"; }
                 default: { MessageBox.Show(text, string.IsNullOrEmpty(Title) ? "信息" : Title, MessageBoxButtons.OK, MessageBoxIcon.Information); } break;
             }
 
