@@ -80,6 +80,7 @@ public class JsenTableTests : IDisposable
     {
         using (var dr = db.GetReader("select i, s, d, m from j"))
             Assert.Equal("1\ta\ab\vc\bd\t1.25\t2.5\n\t\t\t\n", JsenTable.Serialize(dr));
+        File.WriteAllText(file + ".txt", new string('x', 99));
         using (var dr = db.GetReader("select i, s, d, m from j"))
             JsenTable.Serialize(dr, file + ".txt");
         Assert.Equal("1\ta\ab\vc\bd\t1.25\t2.5\n\t\t\t\n", File.ReadAllText(file + ".txt"));

@@ -31,6 +31,13 @@ public class JsonTests
         k.InitFromString("\"code\":\"A'01\",\"qty\":2");
         Assert.Equal("insert into goods(`code`,`qty`) values('A''01','2');", k.JsonToInsertSQL("goods"));
         Assert.Equal("{\"code\":\"A'01\",\"qty\":\"2\"}", k.ExportString());
+
+        // A null member reads as empty; a key set in other case changes the loaded one.
+        var n = new ForestJson();
+        n.InitFromString("{\"code\":null,\"qty\":2}");
+        Assert.Equal("", n.GetItem("code"));
+        n.SetItem("QTY", "3");
+        Assert.Equal(3, n.GetItemInt32("qty"));
     }
 
     [Fact]
@@ -40,7 +47,8 @@ public class JsonTests
         Assert.Equal("{\"a\":1,\"b\":\"q\\\"r\",\"c\":[true,null,{},2.5]}", o.Serialize());
         var nested = new Dictionary<string, object> { { "s", new List<object> { "x", new Dictionary<string, object> { { "n", 1L } } } } };
         Assert.Equal("{\"s\":[\"x\",{\"n\":\"1\"}]}", ForestJson.to_json_string(nested));
-        Assert.Equal("", ForestJson.to_json_string(null));
+        Assert.Equal("null", ForestJson.to_json_string(null));
+        Assert.Equal("{\"p\":\"C:\\\\a\\nb\"}", ForestJson.to_json_string(new Dictionary<string, object> { { "p", "C:\\a\nb" } }));
 
         var d = new ForestDictionary();
         d.Add("Shop", "1");

@@ -221,7 +221,7 @@ namespace Jalmevik.Data
         public static void Serialize(IDataReader dr, string filename)
         {
             var builder = new StringBuilder(4096000);
-            var fs = File.OpenWrite(filename);
+            using var fs = File.Create(filename);
             var values = new object[dr.FieldCount];
             while (dr.Read())
             {
@@ -336,8 +336,8 @@ namespace Jalmevik.Data
                         column.Name = f[0];
                         t = f[1].Split(',');
                         column.JsenTypeName = t[0];
-                        if (t.Length > 1) column.DbTypeName = t[1];
-                        if (t.Length > 2) column.ClrTypeName = t[2];
+                        if (t.Length > 1 && options.HasFlag(JsenTableSerializeOptionEnum.dbtype)) column.DbTypeName = t[1];
+                        if (t.Length > 1 && options.HasFlag(JsenTableSerializeOptionEnum.clrtype)) column.ClrTypeName = t[t.Length - 1];
 
                         table.Columns[i++] = column;
                     }

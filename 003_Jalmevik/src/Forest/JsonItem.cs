@@ -53,16 +53,17 @@ namespace Jalmevik.Forest
         public bool InitFromString( string as_str )
         {
             if (as_str.StartsWith("[")) { // json [ {} ,{}]
-                diclist = fastJSON.JSON.Parse(as_str) as Dictionary<string, object>[];
+                diclist = (fastJSON.JSON.Parse(as_str) as List<object>).Select(x => x as Dictionary<string, object>).ToArray();
             } else { // json {  }
                 if (!as_str.StartsWith("{")) as_str = "{" + as_str + "}";
                 dic = null; // clear before assignment
+                Member.Clear();
                 dic = fastJSON.JSON.Parse(as_str) as Dictionary<string, object>;
 
                 foreach (var x in dic) {
                     JsonItem obj = new JsonItem();
                     obj.Item = xapi.json_encode_string(x.Key);
-                    obj.Value = xapi.json_encode_string(x.Value.ToString());
+                    obj.Value = xapi.json_encode_string(Convert.ToString(x.Value));
                     Member.Add(obj);
                 }
             }
@@ -82,7 +83,7 @@ namespace Jalmevik.Forest
             } else if (obj is JsonObject) {
                 (obj as JsonObject).Serialize(sb);
             } else if (obj is string) {
-                sb.Append('"').Append((obj as string).Replace("\"", "\\\"")).Append('"');
+                sb.Append('"').Append(xapi.json_encode_string(obj as string)).Append('"');
             } else if (obj is bool) {
                 sb.Append(obj.ToString().ToLower());
             } else {
@@ -107,6 +108,7 @@ namespace Jalmevik.Forest
                 if (obj.Item.ToLower() == as_item.ToLower()) {
                     obj.Value = as_value;
                     ib_exist = true;
+                    as_item = obj.Item;
                 }
             }
             if (!ib_exist) {
@@ -198,11 +200,11 @@ namespace Jalmevik.Forest
 
         public static string to_json_string(object obj)
         {
-            if (obj == null) return string.Empty;
+            if (obj == null) return "null";
             var s = new StringBuilder();
             var cs_type = obj.GetType().Namespace;
             if (cs_type == "System") {
-                s.Append('"').Append(obj.ToString().Replace("\"", "\\\"")).Append('"');
+                s.Append('"').Append(xapi.json_encode_string(obj.ToString())).Append('"');
             } else if (obj is object[]) {
                 s.Append('[');
                 var x = obj as object[];
@@ -220,7 +222,7 @@ namespace Jalmevik.Forest
                 foreach (System.Collections.DictionaryEntry un in x) {
                     if (first) first = false;
                     else s.Append(',');
-                    var key = un.Key.ToString().Replace("\"", "\\\"");
+                    var key = xapi.json_encode_string(un.Key.ToString());
                     s.Append('"').Append(key).Append("\":");
                     var value = to_json_string(un.Value);
                     s.Append(value);
@@ -233,7 +235,7 @@ namespace Jalmevik.Forest
                 foreach (System.Collections.Generic.KeyValuePair<string, object> un in x) {
                     if (first) first = false;
                     else s.Append(',');
-                    var key = un.Key.Replace("\"", "\\\"");
+                    var key = xapi.json_encode_string(un.Key);
                     s.Append('"').Append(key).Append("\":");
                     var value = to_json_string(un.Value);
                     s.Append(value);
@@ -307,7 +309,7 @@ namespace Jalmevik.Forest
                 } else {
                     sb.Append(',');
                 }
-                sb.Append('"').Append(kv.Key).Append("\":");
+                sb.Append('"').Append(xapi.json_encode_string(kv.Key)).Append("\":");
                 ForestJson.Serialize(sb, kv.Value);
             }
             sb.Append('}');
@@ -357,6 +359,7 @@ namespace Jalmevik.Forest
             object obj = GetValue(key);
             if (obj is int) return (int)obj;
             if (obj is long) return (int)(long)obj;
+            if (obj == null || obj.ToString() == String.Empty) return 0;
             return int.Parse(obj.ToString());
         }
 
@@ -399,6 +402,7 @@ namespace Jalmevik.Forest
             object obj = GetValue(dic, key);
             if (obj is int) return (int)obj;
             if (obj is long) return (int)(long)obj;
+            if (obj == null || obj.ToString() == String.Empty) return 0;
             return int.Parse(obj.ToString());
         }
 
