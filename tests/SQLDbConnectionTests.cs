@@ -59,10 +59,19 @@ public class SQLDbConnectionTests : IDisposable
             lite.Execute("insert into goods values(2, 'pear', null, null)");
 
             Assert.Equal(2, my.DataReaderInsertToTable(lite.GetReader("select * from goods"), "data_j10_goods"));
+            // A failed row rolls its batch back: the next call can begin a transaction of its own.
+            Assert.ThrowsAny<Exception>(() => my.DataReaderInsertToTable(lite.GetReader("select * from goods"), "data_j10_goods"));
             lite.Execute("update goods set qty = 9 where id = 2");
             Assert.Equal(2, my.DataReaderInsertToTable(lite.GetReader("select * from goods"), "data_j10_goods", "MARIADB", "UPDATE", "id"));
             Assert.Equal("1|苹果|1.50|01/05/2024 10:11:12;2|pear|9.00|", Rows(my, "select * from data_j10_goods order by id"));
-            Assert.Equal(1, lite.DataReaderInsertToTable(my.GetReader("select id, name from data_j10_goods where id = 2"), "goods", "SQLITE", "UPDATE"));
+            Assert.Equal(1, lite.DataReaderInsertToSQLiteTable(my.GetReader("select id, name from data_j10_goods where id = 2"), "goods"));
+            using (var dr = lite.GetReader("select id, name from goods where id = 2"))
+                Assert.Equal("update goods set name = 'pear' where 1=1  and id = 2;\r\n", my.DataReaderToUpdateSQL(dr, "goods", "ID"));
+            string file = "", fields = null;
+            using (var dr = lite.GetReader("select id, name from goods where id = 2"))
+                Assert.True(lite.DataReaderToBulkOutFile(dr, ref file, ref fields));
+            Assert.Equal("'2','pear'\n", File.ReadAllText(file));
+            File.Delete(file);
 
             using (var dr = my.GetReader("select * from data_j10_goods order by id"))
                 Assert.Equal("{\"id\":1,\"name\":\"苹果\",\"qty\":1.50,\"dt\":\"2024-01-05 10:11:12.000\"}\n"
@@ -83,6 +92,9 @@ public class SQLDbConnectionTests : IDisposable
                 my.TextGenerateSQL("id\tname\tqty\n5\tO'K\t2.5\n6\t\t\n", "data_j10_goods"));
             Assert.Equal("delete data_j10_goods where 1=1  and id = 7\r\ninsert into data_j10_goods(name,id) values('x',7)\r\n\r\n",
                 my.TextGenerateSQL("name\tid\nx\t7\n", "data_j10_goods", "update", keys));
+            Assert.Equal("delete data_j10_goods where 1=1  and id = 7\r\ninsert into data_j10_goods(id,name) values(7,'x')\r\n\r\n",
+                my.TextGenerateSQL("id\tname\n7\tx\n", "data_j10_goods", "update", "id"));
+            Assert.Equal("insert into data_j10_goods(id) values(7)\r\n\r\n", my.TextGenerateSQL("id\n7\n", "data_j10_goods", "update"));
 
             Assert.True(my.ExistsObject("data_j10_goods", "U"));
             Assert.False(my.ExistsObject("data_j10_goods", "V"));
@@ -128,6 +140,7 @@ public class SQLDbConnectionTests : IDisposable
             Assert.Equal(zip + "\r\n" + Path.Combine(temp, "proc", "bad.sql") + "\r\nTable 'backend_test.data_j10_nope' doesn't exist", result);
             Assert.Equal("1|a;2|b", Rows(db, "select * from data_j10_z order by id"));
             Assert.True(db.ExistsObject("data_j10_zp", "P"));
+            Assert.Throws<InvalidOperationException>(() => new SQLDbConnection { DBMS = "MariaDB" }.ExecuteProc("execute data_j10_zp"));
         }
         finally
         {
@@ -147,6 +160,8 @@ public class SQLDbConnectionTests : IDisposable
         Assert.Equal("select a from t1 \r\nunion all\r\n select b from t2 where now() > x",
             db.FormatSQLSyntax("select a from t1 union all select b from t2 where getdate() > x", "MariaDB"));
         Assert.Matches(@"^select total\(qty\), '\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3}' from t$", db.FormatSQLSyntax("select sum(qty), getdate() from t", "SQLITE"));
+        Assert.Equal("select dateadd(day, 1,getdate()), convert(char(10),dt,102) from t",
+            db.FormatSQLSyntax("select date_add(now(), INTERVAL 1 day), date_format(dt,'%Y-%m-%d') from t", "MSSQL"));
         Assert.Equal("select isnull(qty,0), getdate(), a+b, 'x' from t", db.FormatSQLSyntax("select ifnull(qty,0), now(), a||b, \"x\" from t", "MSSQL"));
         Assert.Equal("select isnull(qty,0), getdate(), @@sqlstatus from t", db.FormatSQLSyntax("select ifnull(qty,0), now(), @@fetch_status from t", "SYBASE"));
         Assert.Equal("select ifnull(qty,0) from t", db.FormatSQLSyntax("select ifnull(qty,0) from t", "ORACLE"));

@@ -360,7 +360,7 @@ namespace Jalmevik.Forest
         }
         public virtual int DataReaderInsertToSQLiteTable(IDataReader dr, string tbname)
         {
-            return DataReaderInsertToTable(dr, tbname,"SQLITE", " or replace ");
+            return DataReaderInsertToTable(dr, tbname,"SQLITE", "UPDATE");
         }
         /// <summary>
         /// 将DataReader读取的数据写入curDBMS数据库的tbname 表，无删除条件，相同主表直接被替换
@@ -496,6 +496,7 @@ namespace Jalmevik.Forest
                 }
                 catch
                 {
+                    ltran.Rollback(); dr.Close();
                     throw new Exception("语法错误:" + lsb_sql.ToString());
                 }
                 li_records++;
@@ -522,7 +523,7 @@ namespace Jalmevik.Forest
                 }
             }
         }
-        public bool DataReaderToBulkOutFile(IDataReader dr, string datafilename,ref string fields)
+        public bool DataReaderToBulkOutFile(IDataReader dr, ref string datafilename,ref string fields)
         {
             StringBuilder lsb_fields=new StringBuilder(1024);
             for (int li_i = 0; li_i < dr.FieldCount; li_i++)   
@@ -1082,7 +1083,7 @@ namespace Jalmevik.Forest
                             }
                         default:
                             {
-                                ls_data = (dr.IsDBNull(li_j) ? "" : dr[li_j].ToString().Replace("\"", "#").Replace(",", "#").Replace("\r\n", "").Replace("\n", "").Replace("\uE813", ""));
+                                ls_data = (dr.IsDBNull(li_j) ? "" : dr[li_j].ToString().Replace("\\", "\\\\").Replace("\"", "#").Replace(",", "#").Replace("\r\n", "").Replace("\n", "").Replace("\uE813", ""));
                                 ls_data = "\"" + ls_data + "\"";
                                 break;
                             }
@@ -1149,7 +1150,7 @@ namespace Jalmevik.Forest
 			string ls_data=string.Empty;
 			StringBuilder lsb_sql=new StringBuilder(20480*1024);
 			if(tbname==string.Empty) return string.Empty;
-            keycolumn="," + keycolumn.Trim() + ",";
+            keycolumn="," + keycolumn.Trim().ToLower() + ",";
 			while(dr.Read())
 			{
 				ls_set=string.Empty;
@@ -1228,12 +1229,12 @@ namespace Jalmevik.Forest
         }
         public override int Execute(string sql)
         {
-            return Execute(sql, "");
+            return Execute(sql, new object[0]);
         }
         public virtual int Execute(string format, params object[] args)
         {
             int i = 0;
-            string sql = string.Format(format, args);
+            string sql = args.Length == 0 ? format : string.Format(format, args);
             sql += "\r\n";
             string[] ss = new string[1] { "\r\ngo\r\n" };
             switch (DBMS.ToUpper())
@@ -1318,6 +1319,7 @@ namespace Jalmevik.Forest
                                         throw;
                                 }
                             }
+                            throw;
                         }
                         break;
                     }
@@ -1366,6 +1368,7 @@ namespace Jalmevik.Forest
                                         throw;
                                 }
                             }
+                            throw;
                         }
                         break;
                     }
@@ -2753,10 +2756,10 @@ select
                 }
                 ls_ret = ls_ret.Substring(0,li_len+5);
                 string[] ss = ls_ret.Split(',');
-                ls_newsql = "dateadd(day," + ss[1] + "," + ss[0] + ")";
+                ls_newsql = "dateadd(day," + Regex.Replace(ss[1], @"\binterval\s+", "", RegexOptions.IgnoreCase) + "," + ss[0] + ")";
                 ls_newsql = Regex.Replace(ls_newsql, Regex.Escape("date_add("), "", RegexOptions.IgnoreCase);
-                ls_newsql = Regex.Replace(ls_newsql, Regex.Escape(" day)"), Regex.Escape(")"), RegexOptions.IgnoreCase);
-                ls_sql = Regex.Replace(ls_sql, Regex.Escape(ls_ret), Regex.Escape(ls_newsql), RegexOptions.IgnoreCase);
+                ls_newsql = Regex.Replace(ls_newsql, Regex.Escape(" day)"), "", RegexOptions.IgnoreCase);
+                ls_sql = ls_sql.Replace(ls_ret, ls_newsql);
             }
             while (ls_sql.ToLower().IndexOf("date_format(") >= 0)
             {
@@ -2773,8 +2776,8 @@ select
                 }
                 ls_ret = ls_ret.Substring(0, li_len + 11);
                 string[] ss = ls_ret.Split(',');
-                ls_newsql = "convert(char(10)," + ss[0] + ",102)";
-                ls_sql = Regex.Replace(ls_sql, Regex.Escape(ls_ret), Regex.Escape(ls_newsql), RegexOptions.IgnoreCase);
+                ls_newsql = "convert(char(10)," + Regex.Replace(ss[0], Regex.Escape("date_format("), "", RegexOptions.IgnoreCase) + ",102)";
+                ls_sql = ls_sql.Replace(ls_ret, ls_newsql);
             }
 
             return ls_sql;
@@ -2877,7 +2880,7 @@ select
 			IDataReader dr = null;
 			StringBuilder lsb_SQL = new StringBuilder();
 			as_type = as_type.ToLower();
-			as_key = as_key.ToLower();
+			as_key = "," + as_key.ToLower().Trim() + ",";
 			if (tbname.ToLower() == "provider") tbname = "shop_provider";
 
 			if (ls_text.Length > 0)
@@ -2938,7 +2941,7 @@ select
 									{
 										ls_SQL += NumericOrQuotedLiteral(ls_arr[li_j]);
 									}
-									if (as_type == "update" && as_key.IndexOf(dr.GetName(li_j).ToLower()) > 0)
+									if (as_type == "update" && as_key.IndexOf("," + dr.GetName(li_j).ToLower() + ",") >= 0)
 									{
 										if (ls_arr[li_j] == string.Empty || ls_arr[li_j] == null)
 										{
@@ -2952,7 +2955,7 @@ select
 									break;
 								default:
 									ls_SQL = ls_SQL + "'" + EscapeStringLiteral(ls_arr[li_j]) + "'";
-									if (as_type == "update" && as_key.IndexOf(dr.GetName(li_j).ToLower()) > 0)
+									if (as_type == "update" && as_key.IndexOf("," + dr.GetName(li_j).ToLower() + ",") >= 0)
 									{
 										ls_tmpSQL = ls_tmpSQL + " and " + dr.GetName(li_j) + " = '" + EscapeStringLiteral(ls_arr[li_j]) + "'";
 									}
@@ -2966,7 +2969,7 @@ select
 					}
 					ls_SQL += ")\r\n";
 					ls_SQL = "insert into " + tbname + "(" + ls_text[0].Replace("\t", ",") + ") " + ls_SQL + "\r\n";
-					if (as_type == "update")
+					if (as_type == "update" && ls_tmpSQL.IndexOf(" and ") > 0)
 					{
 						lsb_SQL.Append(ls_tmpSQL + "\r\n");
 					}					
