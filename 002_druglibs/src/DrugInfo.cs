@@ -39,7 +39,7 @@ namespace druglibs
 
         public int GetInt32(string key)
         {
-            return (Int32)this[key];
+            return Convert.ToInt32(this[key]);
         }
 
         private Dictionary<string, Object> dic = null;

@@ -56,7 +56,7 @@ namespace Jalmevik
 
         public int GetInt32(string key)
         {
-            return (int)this[key];
+            return Convert.ToInt32(this[key]);
         }
 
         private static object Get(Dictionary<string, object> dic, string key)
