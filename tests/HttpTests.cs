@@ -52,6 +52,8 @@ public class HttpTests
 
             Assert.True(base_function.DownloadFile(url + "file", file));
             Assert.Equal("GET|/file||||货", File.ReadAllText(file));
+            // The listener sends no length: the bar is left alone.
+            Assert.True(base_function.DownloadFile(url + new string('f', 200), file, new System.Windows.Forms.ProgressBar()));
             Assert.ThrowsAny<Exception>(() => base_function.DownloadFile(url + "bad", file));
             listener.Close();
             Assert.ThrowsAny<Exception>(() => n_httpobject.GetWebMethodResult(url + "q", "GET"));
@@ -84,8 +86,9 @@ public class HttpTests
             Assert.Equal("ready", host.StandardOutput.ReadLine());
             var url = "http://127.0.0.1:" + port + "/Stock.asmx";
             Assert.Equal(7.5m, n_httpobject.InvokeWebService(url, "Total", new object[] { 2.5m, 3 }));
-            Assert.Null(n_httpobject.InvokeWebService(url, "Missing", new object[0]));
-            Assert.Null(n_httpobject.InvokeWebService("http://127.0.0.1:" + ServiceTests.FreePort() + "/Stock.asmx", "Total", new object[] { 1m, 1 }));
+            // Failures reach the caller; they are not a null result.
+            Assert.ThrowsAny<Exception>(() => n_httpobject.InvokeWebService(url, "Missing", new object[0]));
+            Assert.ThrowsAny<Exception>(() => n_httpobject.InvokeWebService("http://127.0.0.1:" + ServiceTests.FreePort() + "/Stock.asmx", "Total", new object[] { 1m, 1 }));
         }
         finally
         {

@@ -10,7 +10,8 @@ public class SqlTextTests
     {
         Assert.Equal("select a from t where  ( x=1 ) ", base_function.gf_add_where("select a from t", "x=1"));
         Assert.Equal("select a from t", base_function.gf_add_where(" select a from t ", " "));
-        Assert.Equal("select a from t  where  ( x=1  )  and  b=2", base_function.gf_add_where("select a from t where b=2", "and x=1 and"));
+        Assert.Equal("select a from t  where  ( x=1  )  and (  b=2 ) ", base_function.gf_add_where("select a from t where b=2", "and x=1 and"));
+        Assert.Equal("select a from t  where  ( x=1 )  and (  b=1 or c=2  ) limit 5", base_function.gf_add_where("select a from t where b=1 or c=2 limit 5", "x=1"));
         Assert.Equal("select a from (select a from u where c=1) v where  ( x=1 ) ",
             base_function.gf_add_where("select a from (select a from u where c=1) v", "x=1"));
         Assert.Equal("select a, sum(q) from t  where  ( x=1 ) group by a", base_function.gf_add_where("select a, sum(q) from t group by a", "x=1"));
@@ -20,7 +21,7 @@ public class SqlTextTests
         Assert.Equal("select a from (select a from u order by a) v  where  ( x=1 ) order by a",
             base_function.gf_add_where("select a from (select a from u order by a) v order by a", "x=1"));
 
-        Assert.Equal("select a from t1 where  ( x=1 ) \r\nunion\r\nselect a from t2  where  ( x=1 )  and  b=1",
+        Assert.Equal("select a from t1 where  ( x=1 ) \r\nunion\r\nselect a from t2  where  ( x=1 )  and (  b=1 ) ",
             base_function.gf_add_where("select a from t1 union select a from t2 where b=1", "x=1"));
         Assert.Equal("select a from t1 \r\nunion all\r\nselect a from t2 where  ( x=1 ) ",
             base_function.gf_add_where_union("select a from t1 union all select a from t2", "x=1", 2));

@@ -57,4 +57,18 @@ public class ZipTests : IDisposable
         Assert.Equal(1, Zip.Compress(new[] { Path.Combine(src, "sub", "a.txt") }.ToList(), Path.Combine(src, "f.zip"), "", "fullpath"));
         Assert.Equal(new[] { "sub/a.txt" }, Unzip(Path.Combine(src, "f.zip")));
     }
+
+    [Fact]
+    public void DottedFoldersPartsWithoutFolderAndFilesOutsideTheFirstFolder()
+    {
+        string src = Path.Combine(dir, "src"), zip = Path.Combine(dir, "x.zip");
+        Directory.CreateDirectory(Path.Combine(dir, "v1.2"));
+        File.WriteAllText(Path.Combine(dir, "v1.2", "c.txt"), "c");
+        Assert.Equal(1, Zip.Compress(Path.Combine(dir, "v1.2"), zip));
+        Assert.Equal(new[] { "c.txt" }, Unzip(zip));
+        Assert.Equal(2, Zip.Compress(Path.Combine(src, "*.txt") + ";none.txt", zip));
+        // A file outside the first file's folder keeps its whole folder.
+        Assert.Equal(2, Zip.Compress(new[] { Path.Combine(src, "sub", "a.txt"), Path.Combine(src, "a.txt") }.ToList(), zip));
+        Assert.Equal(new[] { "a.txt", (src + "/a.txt").TrimStart('/') }, Unzip(zip));
+    }
 }

@@ -56,15 +56,11 @@ namespace Jalmevik.Forest
         public static string GetWebMethodResult(string url, string method, string qs, string as_data, string as_header)
         {
             if (qs != null) {
-                url = url + ((url.IndexOf("?") > 0 || qs.StartsWith("?")) ? string.Empty : "?") + qs;
+                url = url + (url.IndexOf("?") > 0 ? "&" : qs.StartsWith("?") ? string.Empty : "?") + qs;
             }
             var http = (HttpWebRequest)WebRequest.Create(url);
             http.Method = method;
             http.Proxy = null;
-            if (as_data != null && method == "POST") {
-                http.ContentType = "application/x-www-form-urlencoded";
-                g.xapi.write(http.GetRequestStream(), as_data);
-            }
             if (as_header != null) {
                 if (method == "GET") {
                     http.Proxy = null;
@@ -81,6 +77,10 @@ namespace Jalmevik.Forest
                     http.Headers.Add(kv[0], kv[1]);
                 } // end foreach
             }
+            if (as_data != null && method == "POST") {
+                http.ContentType = "application/x-www-form-urlencoded";
+                g.xapi.write(http.GetRequestStream(), as_data);
+            }
             System.Net.WebResponse obj_resp = null;
             try {
                 obj_resp = http.GetResponse();
@@ -93,11 +93,14 @@ namespace Jalmevik.Forest
             }
             var ms = new MemoryStream();
             int b;
-            while ((b = obj_resp.GetResponseStream().ReadByte()) != -1)
-                ms.WriteByte((byte)b);
+            try {
+                while ((b = obj_resp.GetResponseStream().ReadByte()) != -1)
+                    ms.WriteByte((byte)b);
+            } finally {
+                obj_resp.Close();
+            }
             // 由原始网页得到UTF-8下的Html代码 结果返回
             string kkk = System.Text.Encoding.UTF8.GetString(ms.ToArray());
-            obj_resp.Close();
             return kkk;
         }
 
@@ -116,42 +119,39 @@ namespace Jalmevik.Forest
         public static object InvokeWebService(string url, string methodname, object[] args)
         {
             var Namespace = "client";
-            try {
-                WebClient wc = new WebClient();
-                Stream stream = wc.OpenRead(url + "?WSDL");
-                ServiceDescription sd = ServiceDescription.Read(stream);
-                string ClassName = sd.Services[0].Name;
-                ServiceDescriptionImporter sdi = new ServiceDescriptionImporter();
-                sdi.AddServiceDescription(sd, "", "");
-                CodeNamespace cn = new CodeNamespace(Namespace);
-                CodeCompileUnit ccu = new CodeCompileUnit();
-                ccu.Namespaces.Add(cn);
-                sdi.Import(cn, ccu);
-                CSharpCodeProvider icc = new CSharpCodeProvider();
-                CompilerParameters cp = new CompilerParameters();
-                cp.GenerateExecutable = false;
-                cp.GenerateInMemory = true;
-                cp.ReferencedAssemblies.Add("System.dll");
-                cp.ReferencedAssemblies.Add("System.Xml.dll");
-                cp.ReferencedAssemblies.Add("System.Web.Services.dll");
-                cp.ReferencedAssemblies.Add("System.Data.dll");
-                CompilerResults cr = icc.CompileAssemblyFromDom(cp, ccu);
-                if (cr.Errors.HasErrors) {
-                    StringBuilder sb = new StringBuilder();
-                    foreach (System.CodeDom.Compiler.CompilerError ce in cr.Errors) {
-                        sb.Append(ce.ToString());
-                        sb.Append(Environment.NewLine);
-                    }
-                    throw new Exception(sb.ToString());
+            ServiceDescription sd;
+            using (WebClient wc = new WebClient())
+            using (Stream stream = wc.OpenRead(url + "?WSDL"))
+                sd = ServiceDescription.Read(stream);
+            string ClassName = sd.Services[0].Name;
+            ServiceDescriptionImporter sdi = new ServiceDescriptionImporter();
+            sdi.AddServiceDescription(sd, "", "");
+            CodeNamespace cn = new CodeNamespace(Namespace);
+            CodeCompileUnit ccu = new CodeCompileUnit();
+            ccu.Namespaces.Add(cn);
+            sdi.Import(cn, ccu);
+            CSharpCodeProvider icc = new CSharpCodeProvider();
+            CompilerParameters cp = new CompilerParameters();
+            cp.GenerateExecutable = false;
+            cp.GenerateInMemory = true;
+            cp.ReferencedAssemblies.Add("System.dll");
+            cp.ReferencedAssemblies.Add("System.Xml.dll");
+            cp.ReferencedAssemblies.Add("System.Web.Services.dll");
+            cp.ReferencedAssemblies.Add("System.Data.dll");
+            CompilerResults cr = icc.CompileAssemblyFromDom(cp, ccu);
+            if (cr.Errors.HasErrors) {
+                StringBuilder sb = new StringBuilder();
+                foreach (System.CodeDom.Compiler.CompilerError ce in cr.Errors) {
+                    sb.Append(ce.ToString());
+                    sb.Append(Environment.NewLine);
                 }
-                Assembly assembly = cr.CompiledAssembly;
-                Type t = assembly.GetType(Namespace + "." + ClassName, true, true);
-                object obj = Activator.CreateInstance(t);
-                System.Reflection.MethodInfo mi = t.GetMethod(methodname);
-                return mi.Invoke(obj, args);
-            } catch {
-                return null;
+                throw new Exception(sb.ToString());
             }
+            Assembly assembly = cr.CompiledAssembly;
+            Type t = assembly.GetType(Namespace + "." + ClassName, true, true);
+            object obj = Activator.CreateInstance(t);
+            System.Reflection.MethodInfo mi = t.GetMethod(methodname);
+            return mi.Invoke(obj, args);
         }
     }
 }

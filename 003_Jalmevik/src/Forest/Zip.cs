@@ -31,17 +31,17 @@ namespace Jalmevik.Forest{
 					if(File.Exists(one_str)){
 						FileList.Add(one_str);
 					}else{
-						// A dot after the first character is read as a pattern such as
-						// "dir\*.txt". The text after the last backslash becomes the filter,
-						// falling back to "*.*" when it has no dot.
-						if(one_str.IndexOf(".") > 0){
-							int ii = one_str.LastIndexOf('\\');
+						// A dot after the first character, other than in an existing directory's
+						// name, is read as a pattern such as "dir\*.txt". The text after the last
+						// '\' or '/' becomes the filter, falling back to "*.*" when it has no dot.
+						if(one_str.IndexOf(".") > 0 && !Directory.Exists(one_str)){
+							int ii = one_str.LastIndexOfAny(new char[2]{'\\','/'});
 							if(ii > 0 && ii < one_str.Length){
 								sFill = one_str.Substring(ii+1);
 								if(sFill.IndexOf('.') < 0) sFill = "*.*";
 							}
-							// If there is no backslash, ii is -1 and Substring throws here.
-							sPath = one_str.Substring(0,ii);
+							// Without a separator there is no folder, and nothing is listed.
+							sPath = one_str.Substring(0,Math.Max(ii,0));
 						}else{
 							sPath = one_str;
 							sFill = "*.*";
@@ -76,22 +76,22 @@ namespace Jalmevik.Forest{
 			if(File.Exists(archivename)) File.Delete(archivename); //如果存在就删除.
 			// Entry names are encoded with the system default code page, so non-ASCII file names
 			// depend on the machine locale.
-			ZipFile ZipFile1 = new ZipFile(archivename,System.Text.Encoding.Default);
-			// An empty password leaves entries unencrypted.
-			if(password != string.Empty) ZipFile1.Password = password;
-			if(as_option == "fullpath") firstPath = base_function.GetFileInfo(archivename).path;
+			using(ZipFile ZipFile1 = new ZipFile(archivename,System.Text.Encoding.Default)){
+				// An empty password leaves entries unencrypted.
+				if(password != string.Empty) ZipFile1.Password = password;
+				if(as_option == "fullpath") firstPath = base_function.GetFileInfo(archivename).path;
 
-			foreach(string file in FileList){
-				zgFile zf = base_function.GetFileInfo(file);
-				if(firstPath == string.Empty) firstPath = zf.path;
-				// When a file lies outside firstPath, savePath keeps the value from the previous
-				// file rather than resetting.
-				if(zf.path.IndexOf(firstPath) >= 0) savePath = zf.path.Replace(firstPath,"");
-				ZipFile1.AddFile(file, savePath);
-				returnNumber += 1;
+				foreach(string file in FileList){
+					zgFile zf = base_function.GetFileInfo(file);
+					if(firstPath == string.Empty) firstPath = zf.path;
+					// A file outside firstPath keeps its whole folder.
+					savePath = zf.path.StartsWith(firstPath) ? zf.path.Substring(firstPath.Length) : zf.path;
+					ZipFile1.AddFile(file, savePath);
+					returnNumber += 1;
+				}
+				ZipFile1.Save();
+				ZipFile1.Dispose();
 			}
-			ZipFile1.Save();
-			ZipFile1.Dispose();
 			return returnNumber;
 		}
 		public static int Decompress(string archivename,string targetpath){

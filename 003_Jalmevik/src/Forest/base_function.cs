@@ -812,7 +812,14 @@ namespace Jalmevik.Forest
                 int li_left = gf_posdegree(as_sql.Substring(li_pos, as_sql.Length - li_pos), "(");
                 if (li_right == li_left) //where前面无括号,就是外层where
                 {
-                    as_return = as_sql.Substring(0, li_pos) + " where " + as_where + " and " + as_sql.Substring(li_pos + 5, as_sql.Length - li_pos - 5);
+                    //原条件到外层group by/order by/limit为止,加括号,其中的or才不越过新条件
+                    li_len = as_sql.Length;
+                    foreach (Match lm in Regex.Matches(as_sql, @"\b((group|order)\s+by|limit)\b", RegexOptions.IgnoreCase))
+                    {
+                        i = lm.Index;
+                        if (i > li_pos && i < li_len && gf_posdegree(as_sql.Substring(i), ")") == gf_posdegree(as_sql.Substring(i), "(")) li_len = i;
+                    }
+                    as_return = as_sql.Substring(0, li_pos) + " where " + as_where + " and ( " + as_sql.Substring(li_pos + 5, li_len - li_pos - 5) + " ) " + as_sql.Substring(li_len);
                     return as_return;
                 }
                 li_pos = as_sql.ToLower().IndexOf("where", li_pos + 4);
@@ -1533,29 +1540,28 @@ namespace Jalmevik.Forest
                 HttpWebRequest Myrq = (HttpWebRequest)HttpWebRequest.Create(URL);
                 HttpWebResponse myrp = (HttpWebResponse)Myrq.GetResponse();
                 long totalBytes = myrp.ContentLength;
-                if (prog != null)
+                if (prog != null && totalBytes >= 0)
                 {
                     prog.Maximum = (int)totalBytes;
                 }
-                Stream st = myrp.GetResponseStream();
-                Stream so = new FileStream(filename, FileMode.Create);
-                long totalDownloadedByte = 0;
-                byte[] by = new byte[1024];
-                int osize = st.Read(by, 0, (int)by.Length);
-                while (osize > 0)
+                using (Stream st = myrp.GetResponseStream())
+                using (Stream so = new FileStream(filename, FileMode.Create))
                 {
-                    totalDownloadedByte = osize + totalDownloadedByte;
-                    Application.DoEvents();
-                    so.Write(by, 0, osize);
-                    if (prog != null)
+                    long totalDownloadedByte = 0;
+                    byte[] by = new byte[1024];
+                    int osize = st.Read(by, 0, (int)by.Length);
+                    while (osize > 0)
                     {
-                        prog.Value = (int)totalDownloadedByte;
+                        totalDownloadedByte = osize + totalDownloadedByte;
+                        Application.DoEvents();
+                        so.Write(by, 0, osize);
+                        if (prog != null && totalBytes >= 0)
+                        {
+                            prog.Value = (int)totalDownloadedByte;
+                        }
+                        osize = st.Read(by, 0, (int)by.Length);
                     }
-                    osize = st.Read(by, 0, (int)by.Length);
                 }
-
-                so.Close();
-                st.Close();
             }
             catch (Exception e)
             {
