@@ -190,9 +190,8 @@ namespace Jalmevik.Forest
             System.IO.Stream st = null;
             HttpWebResponse res = null;
             try {
-                st = http.GetRequestStream();
-                st.Write(buffer, 0, buffer.Length);
-                st.Close();
+                using (st = http.GetRequestStream())
+                    st.Write(buffer, 0, buffer.Length);
                 res = (HttpWebResponse)http.GetResponse();
             } catch (WebException e) {
                 if (e.Response != null) {
