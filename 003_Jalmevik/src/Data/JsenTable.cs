@@ -275,8 +275,6 @@ namespace Jalmevik.Data
             {
                 g.xapi.write(fs, builder.ToString(), Encoding.Default);
             }
-
-            fs.Close();
         }
 
         public static JsenTable Deserialize(TextReader reader)

@@ -90,7 +90,6 @@ namespace Jalmevik.Forest{
 					returnNumber += 1;
 				}
 				ZipFile1.Save();
-				ZipFile1.Dispose();
 			}
 			return returnNumber;
 		}
