@@ -1,5 +1,5 @@
 // Stand-in for the Cef3 browser engine, which no registry serves and which is not rebuilt here.
-// It keeps only what 001_g calls or overrides: a scheme registry and the resource-handler types
+// It keeps only what g.dll calls or overrides: a scheme registry and the resource-handler types
 // that ChromeWebBrowser.OpenUrl drives. Nothing is rendered.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-/* Stand-in for iphlpapi.dll as 003_Jalmevik/src/Forest/base_function.cs calls it: SendARP,
+/* Stand-in for iphlpapi.dll as Jalmevik/src/Forest/base_function.cs calls it: SendARP,
  * declared there twice (byte[6] and ref Int64 for the MAC). No ARP request is sent. The MAC of
  * dest (an IPv4 address in network byte order, as inet_addr gives it) comes from the kernel's
  * ARP table, /proc/net/arp, skipping incomplete entries (flags 0) and all-zero MACs; or, when

@@ -1,4 +1,4 @@
-/* Stand-in for kernel32.dll as 003_Jalmevik/src/Forest/base_function.cs calls it:
+/* Stand-in for kernel32.dll as Jalmevik/src/Forest/base_function.cs calls it:
  * GetPrivateProfileString and WritePrivateProfileString on INI files, and SetLocalTime.
  *
  * INI rules kept from Windows: section and key names match case-insensitively around trimmed

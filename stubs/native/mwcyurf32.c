@@ -1,4 +1,4 @@
-/* Stand-in for mwcyurf32.dll, the USB card reader driver that 005_Elvatix/src/DeviceBaby.cs
+/* Stand-in for mwcyurf32.dll, the USB card reader driver that Elvatix.dev-EYE-U010/src/DeviceBaby.cs
  * calls. It simulates a reader with at most one Mifare S50 card (16 sectors x 4 blocks x 16
  * bytes) in its field.
  *

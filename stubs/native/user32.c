@@ -1,4 +1,4 @@
-/* Stand-in for user32.dll as 003_Jalmevik/src/Forest/base_function.cs calls it: keybd_event,
+/* Stand-in for user32.dll as Jalmevik/src/Forest/base_function.cs calls it: keybd_event,
  * which KeyPress uses to fake Shift+Tab and Down. No key is sent. The parameter types follow
  * the C# declaration (uint, uint, long, long). */
 

@@ -1,4 +1,4 @@
-/* Stand-in for zgcrypt.dll as 003_Jalmevik/src/Forest/base_function.cs calls it: md5(source,
+/* Stand-in for zgcrypt.dll as Jalmevik/src/Forest/base_function.cs calls it: md5(source,
  * output) for jalmevikMD5, which reads the first 32 characters of output and ignores the
  * return value. The MD5 of strlen(source) bytes of source (UTF-8, as Mono passes it) goes into
  * output as 32 lowercase hex digits and a NUL. Returns 0, or -1 with output left alone. */
