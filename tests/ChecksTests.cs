@@ -1,7 +1,7 @@
 using Jalmevik.Forest;
 using Xunit;
 
-// J13: checks and codes of base_function.
+// Checks and codes of base_function.
 public class ChecksTests
 {
     [Fact]

@@ -3,7 +3,7 @@ using System.IO;
 using System.Net;
 using Xunit;
 
-// J20: both DrugInfo classes sign in to the portal and fetch a code's JSON, here from the portal
+// Both DrugInfo classes sign in to the portal and fetch a code's JSON, here from the portal
 // stand-in (stubs/DrugPortal) hosted in the test and reached as the proxy, like http_proxy does.
 public class DrugInfoTests
 {

@@ -6,7 +6,7 @@ using Jalmevik;
 using Jalmevik.Forest;
 using Xunit;
 
-// J15: files, encodings and the small codes of NoName and base_function.
+// Files, encodings and the small codes of NoName and base_function.
 public class FileTests : IDisposable
 {
     readonly string dir = Path.Combine(Path.GetTempPath(), "files-" + Guid.NewGuid().ToString("N"));

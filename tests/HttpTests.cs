@@ -8,7 +8,7 @@ using Jalmevik;
 using Jalmevik.Forest;
 using Xunit;
 
-// J17: the HTTP client against a local HttpListener, and InvokeWebService against the .asmx
+// The HTTP client against a local HttpListener, and InvokeWebService against the .asmx
 // stand-in (out/WebService, see stubs/WebService).
 public class HttpTests
 {

@@ -2,7 +2,7 @@ using System.IO;
 using Jalmevik.Forest;
 using Xunit;
 
-// J14: ini settings and the connection strings built from them.
+// Ini settings and the connection strings built from them.
 public class IniTests
 {
     const string Ini = "; shop settings\r\n[main]\r\ndbms = MariaDB\r\nSERVER=127.0.0.1\r\n;ServerPort=1\r\nServerPort=3307\r\n"

@@ -3,7 +3,7 @@ using System.IO;
 using Jalmevik.Data;
 using Xunit;
 
-// J11: JsenTable text form of a reader, and back.
+// JsenTable text form of a reader, and back.
 public class JsenTableTests : IDisposable
 {
     readonly string file = Path.GetTempFileName();

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Jalmevik.Forest;
 using Xunit;
 
-// J18: ForestJson over the fastJSON stand-in, and the JSON writers and dictionaries beside it.
+// ForestJson over the fastJSON stand-in, and the JSON writers and dictionaries beside it.
 public class JsonTests
 {
     [Fact]

@@ -5,7 +5,7 @@ using Jalmevik.Data;
 using MySql.Data.MySqlClient;
 using Xunit;
 
-// J9: Jalmevik.Data.MariaDB on the test command's MariaDB (BACKEND_MARIADB = "127.0.0.1:port").
+// Jalmevik.Data.MariaDB on the test command's MariaDB (BACKEND_MARIADB = "127.0.0.1:port").
 public class MariaDBTests
 {
     public static MariaDB Connect()

@@ -4,7 +4,7 @@ using System.Linq;
 using Jalmevik.Forest;
 using Xunit;
 
-// J10: Forest.SQLDbConnection opened from an ini file, on MariaDB and on SQLite.
+// Forest.SQLDbConnection opened from an ini file, on MariaDB and on SQLite.
 public class SQLDbConnectionTests : IDisposable
 {
     readonly string dir = Path.Combine(Path.GetTempPath(), "data_j10_" + Guid.NewGuid().ToString("N"));

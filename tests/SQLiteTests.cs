@@ -3,7 +3,7 @@ using System.IO;
 using Jalmevik.Data;
 using Xunit;
 
-// J8: Jalmevik.Data.SQLite on a temporary database file.
+// Jalmevik.Data.SQLite on a temporary database file.
 public class SQLiteTests : IDisposable
 {
     readonly string file = Path.GetTempFileName();

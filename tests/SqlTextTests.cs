@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Jalmevik.Forest;
 using Xunit;
 
-// J12: base_function's SQL text helpers.
+// The SQL text helpers of base_function.
 public class SqlTextTests
 {
     [Fact]

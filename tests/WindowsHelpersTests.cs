@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using Jalmevik.Forest;
 using Xunit;
 
-// J14 (kernel32 ini part) and J22: base_function's Windows calls over the stand-ins of stubs/native.
+// base_function's Windows calls, the kernel32 ini ones among them, over the stand-ins of stubs/native.
 public class WindowsHelpersTests
 {
     [Fact]

@@ -4,7 +4,7 @@ using System.Linq;
 using Jalmevik.Forest;
 using Xunit;
 
-// J16: Zip.Compress in its forms and Decompress back to the same bytes and folders.
+// Zip.Compress in its forms and Decompress back to the same bytes and folders.
 public class ZipTests : IDisposable
 {
     readonly string dir = Path.Combine(Path.GetTempPath(), "zip-" + Guid.NewGuid().ToString("N"));
