@@ -73,10 +73,9 @@ namespace Ellenor
                 adapter.Fill(dt);
 
                 String rowsName = "rows";
-                // Despite the names, this holds the column count and the next line holds the row
-                // count; both are used to skip the final comma.
-                Int32 rowCount = dt.Columns.Count;
-                Int32 rowIndex = dt.Rows.Count;
+                // Both counts are used to skip the final comma.
+                Int32 columnCount = dt.Columns.Count;
+                Int32 rowCount = dt.Rows.Count;
                 String rowsContent = "[";
 
                 foreach (DataRow dr in dt.Rows)
@@ -85,11 +84,11 @@ namespace Ellenor
                     foreach (DataColumn dc in dt.Columns)
                     {
                         rowsContent += "\"" + dc.ColumnName + "\":\"" + dr[dc] + "\"";
-                        if (dc != dt.Columns[rowCount - 1]) { rowsContent += ","; }
+                        if (dc != dt.Columns[columnCount - 1]) { rowsContent += ","; }
                     }
 
                     rowsContent += "}";
-                    if (dr != dt.Rows[rowIndex - 1]) { rowsContent += ","; }
+                    if (dr != dt.Rows[rowCount - 1]) { rowsContent += ","; }
                 }
 
                 rowsContent += "]";

@@ -41,8 +41,7 @@ namespace g
             // Becomes the manifest name of the resource: the prefix turns into the namespace plus
             // a dot, and each slash becomes a dot.
             var rnspath = path.Replace("res://", defresns + ".").Replace('/', '.');
-            var retstream = Assembly.GetEntryAssembly().GetManifestResourceStream(rnspath);
-            return retstream;
+            return Assembly.GetEntryAssembly().GetManifestResourceStream(rnspath);
         }
 
         protected override bool ProcessRequest(CefRequest request, CefCallback callback)
@@ -57,20 +56,11 @@ namespace g
 
             if (__res == null)
             {
-                try
+                var stream = (Jalmevik.ForestBrowser.loadres ?? loadres)(path);
+                if (stream != null)
                 {
-                    var stream = (Jalmevik.ForestBrowser.loadres ?? loadres)(path);
-                    if (stream != null)
-                    {
-                        __res = new EmbedResource { path = path, data = stream };
-                        __res_list.Add(__res);
-                    }
-                }
-                catch(Exception ex)
-                {
-                    // Rethrown unchanged, so a failing loader propagates to CEF.
-                    var errmsg = ex.Message;
-                    throw;
+                    __res = new EmbedResource { path = path, data = stream };
+                    __res_list.Add(__res);
                 }
             }
 
