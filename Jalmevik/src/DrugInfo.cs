@@ -123,20 +123,20 @@ namespace Jalmevik
 
             response = (HttpWebResponse)request.GetResponse();
 
-            string bodyResponse1 = null;
+            string jsonBody = null;
             if (response.StatusCode != HttpStatusCode.OK)
             {
-                bodyResponse1 = string.Empty;
+                jsonBody = string.Empty;
                 Console.WriteLine("*** 获取信息失败 ***");
                 Console.WriteLine("HTTP/{0} {1} {2}", response.ProtocolVersion, (int)response.StatusCode, response.StatusDescription);
                 showheaders(response);
             }
             else
-                bodyResponse1 = readbody(response);
+                jsonBody = readbody(response);
 
             response.Close();
 
-            return bodyResponse1;
+            return jsonBody;
         }
 
         private static string readbody(HttpWebResponse r)

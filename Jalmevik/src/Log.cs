@@ -132,16 +132,14 @@ namespace Jalmevik
         {
             string tl = text.ToLower();
 
-            bool flag1 = text.IndexOf("无法连接到远程服务器") >= 0;
-            if (flag1) { Console.WriteLine("aaaa"); }
+            if (text.IndexOf("无法连接到远程服务器") >= 0) { Console.WriteLine("aaaa"); }
 
             Forest.xlog.write(level, text);
 
-            bool flag2 = ((tl.IndexOf("timeout") >= 0) || (tl.IndexOf("无法连接") >= 0));
-            if (flag2) { Console.WriteLine("aaaaa"); }
+            if ((tl.IndexOf("timeout") >= 0) || (tl.IndexOf("无法连接") >= 0)) { Console.WriteLine("aaaaa"); }
 
             #region 如果不写日志
-            if ((int)level < (int)WriteLevel) return;
+            if (level < WriteLevel) return;
             #endregion
 
             DateTime now = DateTime.Now;
@@ -173,7 +171,7 @@ namespace Jalmevik
             if (AppType != AppTypeEnum.Service)
             {
                 Console.WriteLine(text);
-                if ((int)level < 8)
+                if (level < LogLevel.L3)
                 {
                     return;
                 }
@@ -188,22 +186,22 @@ namespace Jalmevik
 
             text = text + Environment.NewLine;
 
-            string file1 = LogsPath + "\\sx" + now.ToString("yyMMdd") + "." + Process.GetCurrentProcess().Id + ".log";
+            string logfile = LogsPath + "\\sx" + now.ToString("yyMMdd") + "." + Process.GetCurrentProcess().Id + ".log";
             try
             {
                 lock (__Locker)
                 {
-                    File.AppendAllText(file1, text);
+                    File.AppendAllText(logfile, text);
                 }
             }
             catch (Exception ex)///捕获异常,转存文件夹没权限
             {
                 string ModuleName = Process.GetCurrentProcess().MainModule.FileName;
                 string ProcessPath = Path.GetDirectoryName(ModuleName);
-                string text2 = "---- " + DateTime.Now.ToString() + " ----\r\n" + text + "\r\n" + ex.GetType().ToString() + ": " + ex.Message;
+                string errtext = "---- " + DateTime.Now.ToString() + " ----\r\n" + text + "\r\n" + ex.GetType().ToString() + ": " + ex.Message;
                 lock (__Locker)
                 {
-                    File.AppendAllText(ProcessPath + "\\error.log", text2);
+                    File.AppendAllText(ProcessPath + "\\error.log", errtext);
                 }
             }
 

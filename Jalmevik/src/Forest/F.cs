@@ -104,10 +104,10 @@ namespace Jalmevik.Forest
                         wait_form.ControlBox = false; // 右上角的最小化最大化关闭按钮都去掉
                         wait_form.ShowIcon = false; // 标题左侧的图标去掉
                         wait_form.ShowInTaskbar = false;
-                        var label1 = new System.Windows.Forms.Label();
-                        label1.Dock = System.Windows.Forms.DockStyle.Fill;
-                        label1.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
-                        wait_form.Controls.Add(label1);
+                        var label = new System.Windows.Forms.Label();
+                        label.Dock = System.Windows.Forms.DockStyle.Fill;
+                        label.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+                        wait_form.Controls.Add(label);
                     }
                     wait_form.Controls[0].Text = title;
                     wait_form.Show();

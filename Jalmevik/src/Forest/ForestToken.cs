@@ -41,25 +41,25 @@ namespace Jalmevik.Forest
             }
 
             var buffer = new byte[0x10000];
-            var full2 = fullname + "." + DateTime.Now.Ticks + ".tmp";
+            var tempFileName = fullname + "." + DateTime.Now.Ticks + ".tmp";
             var answered = false;
             try
             {
                 if (zipEncode)
                 {
-                    tempZipFileName = full2.Replace(".tmp", ".sdt");
+                    tempZipFileName = tempFileName.Replace(".tmp", ".sdt");
                     File.Copy(fullname, tempZipFileName, true);
-                    zip(tempZipFileName, full2);
+                    zip(tempZipFileName, tempFileName);
 
                 }
                 else
                 {
-                    File.Copy(fullname, full2);
+                    File.Copy(fullname, tempFileName);
                 }
 
-                using (var fs = new FileStream(full2, FileMode.Open, FileAccess.Read))
+                using (var fs = new FileStream(tempFileName, FileMode.Open, FileAccess.Read))
                 {
-                    Writer.WriteByte((byte)0x00);
+                    Writer.WriteByte(0x00);
                     answered = true;
                     xapi.write(Writer, (int)fs.Length);
                     int len;
@@ -67,7 +67,6 @@ namespace Jalmevik.Forest
                     {
                         Writer.Write(buffer, 0, len);
                     }
-                    fs.Close();
                 }
             }
             catch (Exception exc)
@@ -82,7 +81,7 @@ namespace Jalmevik.Forest
             }
             finally
             {
-                try { File.Delete(full2); }
+                try { File.Delete(tempFileName); }
                 catch { }
 
                 try
@@ -127,13 +126,12 @@ namespace Jalmevik.Forest
                     archive.AddEntry("0", File.ReadAllBytes(fnin));
                     archive.Save(fs);
                 }
-                fs.Close();
             }
         }
 
         private void write_error(string message)
         {
-            Writer.WriteByte((byte)0xFF);
+            Writer.WriteByte(0xFF);
             xapi.write(Writer, 1);
             xapi.write_string_x4(Writer, message);
         }

@@ -18,8 +18,7 @@ namespace Jalmevik.Forest
         public static string GetWebMethodResult(string url, string method)
         {
             string as_kv = null;
-            int li = 0;
-            li = url.IndexOf("?");
+            int li = url.IndexOf("?");
             if (li > 0) {
                 as_kv = url.Substring(li + 1);
                 url = url.Substring(0, li);
@@ -30,8 +29,7 @@ namespace Jalmevik.Forest
         public static string GetWebMethodResult(string url, string method, string as_data)
         {
             string as_kv = null;
-            int li = 0;
-            li = url.IndexOf("?");
+            int li = url.IndexOf("?");
             if (li > 0) {
                 as_kv = url.Substring(li + 1);
                 url = url.Substring(0, li);
@@ -86,7 +84,7 @@ namespace Jalmevik.Forest
                 obj_resp = http.GetResponse();
             } catch (WebException e) {
                 if (e.Response != null) {
-                    obj_resp = (WebResponse)e.Response;
+                    obj_resp = e.Response;
                 } else {
                     throw new Exception(e.Message);
                 }
@@ -100,8 +98,7 @@ namespace Jalmevik.Forest
                 obj_resp.Close();
             }
             // 由原始网页得到UTF-8下的Html代码 结果返回
-            string kkk = System.Text.Encoding.UTF8.GetString(ms.ToArray());
-            return kkk;
+            return System.Text.Encoding.UTF8.GetString(ms.ToArray());
         }
 
         public static string urlencode(string str)

@@ -76,9 +76,9 @@ namespace Jalmevik.Forest{
 			if(File.Exists(archivename)) File.Delete(archivename); //如果存在就删除.
 			// Entry names are encoded with the system default code page, so non-ASCII file names
 			// depend on the machine locale.
-			using(ZipFile ZipFile1 = new ZipFile(archivename,System.Text.Encoding.Default)){
+			using(ZipFile zipfile = new ZipFile(archivename,System.Text.Encoding.Default)){
 				// An empty password leaves entries unencrypted.
-				if(password != string.Empty) ZipFile1.Password = password;
+				if(password != string.Empty) zipfile.Password = password;
 				if(as_option == "fullpath") firstPath = base_function.GetFileInfo(archivename).path;
 
 				foreach(string file in FileList){
@@ -86,10 +86,10 @@ namespace Jalmevik.Forest{
 					if(firstPath == string.Empty) firstPath = zf.path;
 					// A file outside firstPath keeps its whole folder.
 					savePath = zf.path.StartsWith(firstPath) ? zf.path.Substring(firstPath.Length) : zf.path;
-					ZipFile1.AddFile(file, savePath);
+					zipfile.AddFile(file, savePath);
 					returnNumber += 1;
 				}
-				ZipFile1.Save();
+				zipfile.Save();
 			}
 			return returnNumber;
 		}
@@ -103,7 +103,6 @@ namespace Jalmevik.Forest{
 				// Existing files under targetpath are overwritten without prompting. The method
 				// always returns 0, unlike Compress, which returns a count.
 				zip.ExtractAll(targetpath,ExtractExistingFileAction.OverwriteSilently);
-				zip.Dispose();
 			}
 			return 0;
 		}

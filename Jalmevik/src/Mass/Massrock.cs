@@ -182,11 +182,11 @@ namespace Jalmevik.Mass
             Log.Write(LogLevel.L1, "starting install service {0} ...", svcname);
             try
             {
-                System.Configuration.Install.AssemblyInstaller AssemblyInstaller1 = new
+                System.Configuration.Install.AssemblyInstaller installer = new
                 System.Configuration.Install.AssemblyInstaller(Assembly.GetEntryAssembly(), null);
                 System.Collections.IDictionary mySavedState = new System.Collections.Hashtable();
-                AssemblyInstaller1.Install(mySavedState);
-                AssemblyInstaller1.Commit(mySavedState);
+                installer.Install(mySavedState);
+                installer.Commit(mySavedState);
                 Log.Write(LogLevel.L1, "installed successfully.");
             }
             catch (Exception ex)
@@ -240,10 +240,10 @@ namespace Jalmevik.Mass
             Log.Write(LogLevel.L1, "starting uninstall service {0} ...", svcname);
             try
             {
-                System.Configuration.Install.AssemblyInstaller AssemblyInstaller1 = new
+                System.Configuration.Install.AssemblyInstaller installer = new
                 System.Configuration.Install.AssemblyInstaller(Assembly.GetEntryAssembly(), null);
                 System.Collections.IDictionary mySavedState = new System.Collections.Hashtable();
-                AssemblyInstaller1.Uninstall(mySavedState);
+                installer.Uninstall(mySavedState);
                 Log.Write(LogLevel.L1, "uninstalled successfully.");
                 MessageBox.Show("服务已经停止并卸载成功。", svcname, MessageBoxButtons.OK, MessageBoxIcon.Asterisk
                     );
