@@ -126,8 +126,7 @@ namespace Jalmevik.Forest
             input.Append(as_source);
             StringBuilder outputStr = new StringBuilder(33);
             md5(input, outputStr);
-            string strResult = outputStr.ToString().Substring(0, 32);
-            return strResult;
+            return outputStr.ToString().Substring(0, 32);
         }
 
 
@@ -527,8 +526,7 @@ namespace Jalmevik.Forest
         public static string GetMac()
         {
             string ip = GetLocalIPAddress();
-            string rtn = GetMac(ip);
-            return rtn;
+            return GetMac(ip);
         }
         
         public static string GetMac(string ip)
@@ -541,8 +539,8 @@ namespace Jalmevik.Forest
                 }
                 byte[] mac = new byte[6];
                 Int32 ldest = inet_addr(ip);
-                Int32 lhost = 6;
-                Int32 macinfo = SendARP(ldest, 0, mac, ref lhost);
+                Int32 llen = 6;
+                SendARP(ldest, 0, mac, ref llen);
                 return BitConverter.ToString(mac, 0, 6);
             }
             catch
@@ -567,8 +565,8 @@ namespace Jalmevik.Forest
             {
                 Int64 macl = 0;
                
-                int lRet = 6;
-                int res = SendARPRemote(ldest, 0, ref macl, ref lRet);
+                int llen = 6;
+                SendARPRemote(ldest, 0, ref macl, ref llen);
                 macinfo = Convert.ToString(macl, 16).PadLeft(12, '0');
                 for (int j = 5; j >= 0; j--)
                 {
@@ -580,7 +578,7 @@ namespace Jalmevik.Forest
             {
 
                 Console.WriteLine("Error:{0}", err.Message);
-                rtnmac = (0).ToString();
+                rtnmac = "0";
             }
             return rtnmac;
         }
@@ -998,8 +996,7 @@ namespace Jalmevik.Forest
         /// <returns>计算机名</returns>
         public static string GetLocalComputerName()
         {
-            string ComputerName = string.Empty;
-            ComputerName = System.Environment.MachineName;
+            string ComputerName = System.Environment.MachineName;
             if (ComputerName.ToLower() == "workstation01") ComputerName = ComputerName.ToLower();
             return ComputerName;
         }
@@ -1010,9 +1007,7 @@ namespace Jalmevik.Forest
         /// <returns>返回IP</returns>
         public static string GetLocalIPAddress()
         {
-            string ComputerName = null;
-            ComputerName = GetLocalComputerName();
-            return GetIPAddressByName(ComputerName);
+            return GetIPAddressByName(GetLocalComputerName());
         }
 
         /// <summary>
@@ -1078,9 +1073,8 @@ namespace Jalmevik.Forest
 
             if (!File.Exists(ls_FileName))
             {
-                FileStream fs1 = null;
-                fs1 = new FileStream(ls_FileName, FileMode.OpenOrCreate);
-                fs1.Close();
+                FileStream fs = new FileStream(ls_FileName, FileMode.OpenOrCreate);
+                fs.Close();
             }
             if (File.Exists(ls_FileName))
             {
@@ -1134,7 +1128,6 @@ namespace Jalmevik.Forest
         {
             int iLen = 0;       //条码长度
             string sBarcode = ""; //条码
-            string sBarcodeFlag = "";//取校验位
             int odd = 0;        //奇数值
             int pair = 0;       //偶数值
             int all = 0;        //总加数值
@@ -1169,8 +1162,7 @@ namespace Jalmevik.Forest
             all += odd;         //偶数求和
             rtn = 10 - all % 10;
             if (rtn == 10) rtn = 0;
-            sBarcodeFlag = rtn.ToString();
-            return sBarcodeFlag;
+            return rtn.ToString();
 
         }
         /// <summary>
@@ -1219,9 +1211,8 @@ namespace Jalmevik.Forest
         {
             List<string> ls_a = new List<string>();
             string ls_value = string.Empty;
-            string fname = Filename;
 
-            StreamReader FILE = new StreamReader(fname);
+            StreamReader FILE = new StreamReader(Filename);
             while (!FILE.EndOfStream)
             {
                 ls_value = FILE.ReadLine().Trim();
@@ -1335,9 +1326,8 @@ namespace Jalmevik.Forest
             {
                 if (Directory.Exists(s) && ao == SearchOption.TopDirectoryOnly)
                 {
-                    List<string> ls1 = new List<string>();
-                    ls1 = GetDirectoryFileList(s, ls_filter, SearchOption.AllDirectories);
-                    foreach (string fi in ls1)
+                    List<string> ls_sub = GetDirectoryFileList(s, ls_filter, SearchOption.AllDirectories);
+                    foreach (string fi in ls_sub)
                     {
                         ls_value.Add(fi);
                     }
@@ -1496,15 +1486,13 @@ namespace Jalmevik.Forest
         public static string Base64(string as_str)
         {
             byte[] encbuff = System.Text.Encoding.Default.GetBytes(as_str);
-            string ls_value = Convert.ToBase64String(encbuff);
-            return ls_value;
+            return Convert.ToBase64String(encbuff);
         }
         //把字符串根据编码解密base64
         public static string UnBase64(string as_str)
         {
             byte[] decbuff = Convert.FromBase64String(as_str);
-            string ls_value = System.Text.Encoding.Default.GetString(decbuff);
-            return ls_value;
+            return System.Text.Encoding.Default.GetString(decbuff);
         }
 
         /// <summary>
@@ -1549,7 +1537,7 @@ namespace Jalmevik.Forest
                 {
                     long totalDownloadedByte = 0;
                     byte[] by = new byte[1024];
-                    int osize = st.Read(by, 0, (int)by.Length);
+                    int osize = st.Read(by, 0, by.Length);
                     while (osize > 0)
                     {
                         totalDownloadedByte = osize + totalDownloadedByte;
@@ -1559,7 +1547,7 @@ namespace Jalmevik.Forest
                         {
                             prog.Value = (int)totalDownloadedByte;
                         }
-                        osize = st.Read(by, 0, (int)by.Length);
+                        osize = st.Read(by, 0, by.Length);
                     }
                 }
             }
@@ -1575,10 +1563,9 @@ namespace Jalmevik.Forest
         public static int GetChineseStringLength(string str)
         {
             int len = 0;
-            string temp = str;
-            for (int i = 0; i < temp.Length; i++)
+            for (int i = 0; i < str.Length; i++)
             {
-                char s = temp[i];
+                char s = str[i];
                 len++;
                 if (s > 127)
                     len++;
@@ -1597,10 +1584,9 @@ namespace Jalmevik.Forest
         {
             StringBuilder returnStr = new StringBuilder();
             int i = 0;
-            string temp = str;
-            for (int j = 0; j < temp.Length; j++)
+            for (int j = 0; j < str.Length; j++)
             {
-                char m = temp[j];
+                char m = str[j];
                 if (m > 127)
                 {
                     if (len - i == 1)
