@@ -47,12 +47,12 @@ namespace Jalmevik.Data
         public static void Serialize(IDataReader dr, JsenTableSerializeOptionEnum options, StringBuilder sb)
         {
             // 标记位 - 版本信息
-            int N = sb.Length;
+            int start = sb.Length;
             sb.Append("V1\n");
 
             // 标记位 - 表名
             sb.Append('\n');
-            int R = sb.Length - N;
+            int countOffset = sb.Length - start;
 
             // 标记位 - 记录数
             sb.Append('\n');
@@ -62,7 +62,7 @@ namespace Jalmevik.Data
             sb.Append('\n');
 
             // 标记位 - 保留行数量
-            sb.Append((int)0);
+            sb.Append(0);
             sb.Append('\n');
 
             // 结构信息
@@ -166,7 +166,7 @@ namespace Jalmevik.Data
                 }
                 rowcount++;
             }
-            sb.Insert(N + R, rowcount);
+            sb.Insert(start + countOffset, rowcount);
         }
 
         public static string Serialize(IDataReader dr)

@@ -1013,7 +1013,7 @@ namespace Jalmevik.Forest
         {
             string ls_row = string.Empty;
             StringBuilder lsb_json=new StringBuilder(1024*200);
-            string lsb_colType = string.Empty;
+            string ls_colType = string.Empty;
             string ls_data=string.Empty;
             if (dr == null) return string.Empty;
             while (dr.Read())
@@ -1023,8 +1023,8 @@ namespace Jalmevik.Forest
                 {
                     ls_row += "\"" + (dr.GetName(li_j) == string.Empty ? "column" + li_j.ToString() : dr.GetName(li_j)) + "\":";
 
-                    lsb_colType = dr.GetFieldType(li_j).ToString().ToLower();
-                    switch (lsb_colType)
+                    ls_colType = dr.GetFieldType(li_j).ToString().ToLower();
+                    switch (ls_colType)
                     {
                         case "system.datetime":
                         case "datetime":
@@ -1263,7 +1263,7 @@ namespace Jalmevik.Forest
             string as_proc=string.Empty;
             string as_param=string.Empty;
             bool proc_exists=false;
-            int m_ret=0;
+            int li_ret=0;
             //首先获取存储过程名称，加载存储过程
             if(!ls_sql.Trim().ToLower().StartsWith("execute"))
             {
@@ -1279,7 +1279,7 @@ namespace Jalmevik.Forest
                         {
                             this.Execute(ls_sql, new object[0]);
                         }catch(Exception er){
-                            m_ret=-1;
+                            li_ret=-1;
                             Errmsg=er.Message;
                         }
                         break;
@@ -1351,7 +1351,7 @@ namespace Jalmevik.Forest
                         if(as_param.ToLower()!=string.Empty)ls_params=as_param.Replace("'","").Split(',');
                         try
                         {
-                            m_ret=this.ExecuteProcedure(as_proc,ls_params);
+                            li_ret=this.ExecuteProcedure(as_proc,ls_params);
                         }
                         catch (Exception er)
                         {
@@ -1373,7 +1373,7 @@ namespace Jalmevik.Forest
                         break;
                     }
             }
-            return m_ret;
+            return li_ret;
         }
         public override int ExecuteProcedure(string procname, params object[] args)
         {
@@ -1387,8 +1387,7 @@ namespace Jalmevik.Forest
             DbCommand lcmd=this.BaseConnection.CreateCommand();
             lcmd.Transaction = ltran;
             lcmd.CommandType = CommandType.Text;
-            StreamReader sr;
-            using (sr = new StreamReader(SQLFile))
+            using (StreamReader sr = new StreamReader(SQLFile))
             {
                 try
                 {
@@ -1476,10 +1475,8 @@ namespace Jalmevik.Forest
                 default:
                     {
                         string ls_format = @"SELECT name FROM {2}..sysobjects WHERE NAME='{0}' AND TYPE like '{1}'";
-                        string ls_name0 = name;
-                        string ls_type = type;
                         string ls_dbname=(dbname==string.Empty)?Database:dbname;
-                        ls_sql = string.Format(ls_format, ls_name0, ls_type,ls_dbname);
+                        ls_sql = string.Format(ls_format, name, type,ls_dbname);
                         break;
                     }
             }
@@ -2053,11 +2050,7 @@ where INNODB_SYS_INDEXES.table_id = INNODB_SYS_TABLES.table_id
         }
         public virtual IDataReader GetProcReader(string procname, params object[] args)
         {
-            IDataReader dr = null;
-
-            dr = base.GetProcedureReader(procname, args);
-
-            return dr;
+            return base.GetProcedureReader(procname, args);
         }
 		public string GetSQLJSon(string ls_sql)
 		{
@@ -2522,7 +2515,7 @@ where INNODB_SYS_INDEXES.table_id = INNODB_SYS_TABLES.table_id
         public virtual bool MariaDBDbInitializtion()
         {
             //检查 syscolumns、sysobjects 视图，不存在则创建
-            List<DbTable> l_dbtablexs = new List<DbTable>();
+            List<DbTable> l_dbtables = new List<DbTable>();
             DbTable l_dbtable = null;
             //视图syscolumns
             l_dbtable = new DbTable();
@@ -2549,7 +2542,7 @@ select
 	numeric_scale as scale
 from information_schema.columns
 where table_schema=database();";
-            l_dbtablexs.Add(l_dbtable);
+            l_dbtables.Add(l_dbtable);
             //视图sysobjects
             l_dbtable = new DbTable();
             l_dbtable.name = "sysobjects";
@@ -2592,9 +2585,9 @@ select
 	'' as table_collation
  from information_schema.views sysobjects 
  where table_schema like (case when database() = 'information_schema' then '%' else database() end);";
-            l_dbtablexs.Add(l_dbtable);
+            l_dbtables.Add(l_dbtable);
 
-            foreach (DbTable dbtb in l_dbtablexs)
+            foreach (DbTable dbtb in l_dbtables)
             {
                 if (!ExistsObject(dbtb.name, "V")) Execute(dbtb.CreateSQL);
             }
@@ -2738,7 +2731,7 @@ select
         }
         public virtual string SetSQLServerDateadd(string ls_sql)
         {
-            string ls_ret = string.Empty;
+            string ls_old = string.Empty;
             string ls_newsql = string.Empty;
             int li_pos = 0;
             int li_len = 0;
@@ -2749,17 +2742,17 @@ select
                 {
                     break;
                 }
-                ls_ret = ls_sql.Substring(li_pos);
-                li_len=ls_ret.ToLower().IndexOf(" day)");
+                ls_old = ls_sql.Substring(li_pos);
+                li_len=ls_old.ToLower().IndexOf(" day)");
                 if(li_len<0){
                     break;
                 }
-                ls_ret = ls_ret.Substring(0,li_len+5);
-                string[] ss = ls_ret.Split(',');
+                ls_old = ls_old.Substring(0,li_len+5);
+                string[] ss = ls_old.Split(',');
                 ls_newsql = "dateadd(day," + Regex.Replace(ss[1], @"\binterval\s+", "", RegexOptions.IgnoreCase) + "," + ss[0] + ")";
                 ls_newsql = Regex.Replace(ls_newsql, Regex.Escape("date_add("), "", RegexOptions.IgnoreCase);
                 ls_newsql = Regex.Replace(ls_newsql, Regex.Escape(" day)"), "", RegexOptions.IgnoreCase);
-                ls_sql = ls_sql.Replace(ls_ret, ls_newsql);
+                ls_sql = ls_sql.Replace(ls_old, ls_newsql);
             }
             while (ls_sql.ToLower().IndexOf("date_format(") >= 0)
             {
@@ -2768,16 +2761,16 @@ select
                 {
                     break;
                 }
-                ls_ret = ls_sql.Substring(li_pos);
-                li_len = ls_ret.ToLower().IndexOf("'%y-%m-%d')");
+                ls_old = ls_sql.Substring(li_pos);
+                li_len = ls_old.ToLower().IndexOf("'%y-%m-%d')");
                 if (li_len < 0)
                 {
                     break;
                 }
-                ls_ret = ls_ret.Substring(0, li_len + 11);
-                string[] ss = ls_ret.Split(',');
+                ls_old = ls_old.Substring(0, li_len + 11);
+                string[] ss = ls_old.Split(',');
                 ls_newsql = "convert(char(10)," + Regex.Replace(ss[0], Regex.Escape("date_format("), "", RegexOptions.IgnoreCase) + ",102)";
-                ls_sql = ls_sql.Replace(ls_ret, ls_newsql);
+                ls_sql = ls_sql.Replace(ls_old, ls_newsql);
             }
 
             return ls_sql;
