@@ -133,7 +133,6 @@ namespace Elvatix
 
         void eraseSector15()
         {
-            var sec_num = DeviceBaby.sec_num;
             var zhash = new byte[16];
             try
             {
@@ -322,12 +321,12 @@ namespace Elvatix
             CheckHashValue();
 
             card_id = null;
-            var zblock = (byte[])null;
+            byte[] zblock = null;
             try
             {
                 // The default key is tried first. Only an authentication failure (code 5) falls
                 // back to schemaKeyA; any other code is returned as a status.
-                zblock = this.readBlock(DeviceBaby.sec_num, 0, this.defaultKey);
+                zblock = this.readBlock(DeviceBaby.sec_num, DeviceBaby.block_num, this.defaultKey);
             }
             catch (VipDeviceException ex)
             {
@@ -335,7 +334,7 @@ namespace Elvatix
                 {
                     try
                     {
-                        zblock = this.readBlock(DeviceBaby.sec_num, 0, this.schemaKeyA);
+                        zblock = this.readBlock(DeviceBaby.sec_num, DeviceBaby.block_num, this.schemaKeyA);
                     }
                     catch (VipDeviceException ex2)
                     {
@@ -366,7 +365,7 @@ namespace Elvatix
             // already written, this first write fails authentication and throws code 5.
             this.writeBlock(DeviceBaby.sec_num, 3, this.defaultKey, this.getVipCtrlBlock());
 
-            this.writeBlock(DeviceBaby.sec_num, 0, this.schemaKeyA, block);
+            this.writeBlock(DeviceBaby.sec_num, DeviceBaby.block_num, this.schemaKeyA, block);
 
             return VipDeviceStatus.Okay;
         }

@@ -25,9 +25,7 @@ namespace Elvatix
 
             builder.Append(ElvatixSchema.GetDigitChecksum(builder.ToString()));
 
-            string val = builder.ToString();
-
-            return val;
+            return builder.ToString();
         }
 
         

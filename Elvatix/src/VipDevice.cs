@@ -17,8 +17,7 @@ namespace Elvatix
                     string driverModel = "EYE-U010";
                     try
                     {
-                        System.Reflection.Assembly assembly;
-                        assembly = System.Reflection.Assembly.LoadFrom(Jalmevik.NoName.ApplicationPath + "\\Elvatix.dev-" + driverModel + ".dll");
+                        System.Reflection.Assembly assembly = System.Reflection.Assembly.LoadFrom(Jalmevik.NoName.ApplicationPath + "\\Elvatix.dev-" + driverModel + ".dll");
                         device = assembly.CreateInstance("Elvatix.DeviceBaby") as VipDevice;
                     }
                     catch { System.MsgBox.ShowError("加载读卡器驱动程序失败。"); }
@@ -37,8 +36,7 @@ namespace Elvatix
                     string driverModel = "HCE302H";
                     try
                     {
-                        System.Reflection.Assembly assembly;
-                        assembly = System.Reflection.Assembly.LoadFrom(Jalmevik.NoName.ApplicationPath + "\\Elvatix.dev-" + driverModel + ".dll");
+                        System.Reflection.Assembly assembly = System.Reflection.Assembly.LoadFrom(Jalmevik.NoName.ApplicationPath + "\\Elvatix.dev-" + driverModel + ".dll");
                         hce = assembly.CreateInstance("Elvatix.DeviceBaby") as VipDevice;
                     }
                     catch { System.MsgBox.ShowError("加载写卡器驱动程序失败。"); }

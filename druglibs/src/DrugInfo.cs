@@ -123,8 +123,7 @@ namespace druglibs
 
         private static String readbody(HttpWebResponse r)
         {
-            StreamReader s;
-            s = new StreamReader(r.GetResponseStream());
+            StreamReader s = new StreamReader(r.GetResponseStream());
             string b = s.ReadToEnd();
             s.Close();
             return b;
@@ -159,9 +158,9 @@ namespace druglibs
 
         private static void showheaders(HttpWebResponse r)
         {
-            foreach (string dms in r.Headers)
+            foreach (string key in r.Headers)
             {
-                Console.WriteLine("{0}: {1}", dms, r.Headers[dms]);
+                Console.WriteLine("{0}: {1}", key, r.Headers[key]);
             }
         }
     }
