@@ -11,7 +11,7 @@ namespace Jalmevik
 {
     public class NoName
     {
-        private static string _MMFN = Process.GetCurrentProcess().MainModule.FileName;
+        private static string _MainModuleFileName = Process.GetCurrentProcess().MainModule.FileName;
         private static string _ApplicationPath = null;
         private static string _ModuleFileName = null;
 
@@ -19,7 +19,7 @@ namespace Jalmevik
         {
             get
             {
-                return _MMFN;
+                return _MainModuleFileName;
             }
         }
 
@@ -29,7 +29,7 @@ namespace Jalmevik
             {
                 if (_ApplicationPath == null)
                 {
-                    _ApplicationPath = Path.GetDirectoryName(_MMFN);
+                    _ApplicationPath = Path.GetDirectoryName(_MainModuleFileName);
                     if (_ApplicationPath.StartsWith(@"file:\"))
                     {
                         _ApplicationPath = _ApplicationPath.Substring(6);
@@ -45,7 +45,7 @@ namespace Jalmevik
             {
                 if (_ModuleFileName == null)
                 {
-                    _ModuleFileName = Path.GetFileNameWithoutExtension(_MMFN);
+                    _ModuleFileName = Path.GetFileNameWithoutExtension(_MainModuleFileName);
                 }
                 return _ModuleFileName;
             }

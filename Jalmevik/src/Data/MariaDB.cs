@@ -95,7 +95,7 @@ namespace Jalmevik.Data
         {
             get
             {
-                return this.__database; ;
+                return this.__database;
             }
             set
             {

@@ -349,8 +349,7 @@ namespace Jalmevik.Forest
 
         public string GetString(string key)
         {
-            object obj = null;
-            obj = GetValue(key);
+            object obj = GetValue(key);
             return obj == null ? string.Empty : obj.ToString();
         }
 
@@ -392,8 +391,7 @@ namespace Jalmevik.Forest
 
         public static string GetString(this Dictionary<string, object> dic, string key)
         {
-            object obj = null;
-            obj = GetValue(dic, key);
+            object obj = GetValue(dic, key);
             return obj == null ? string.Empty : obj.ToString();
         }
 
